@@ -18,7 +18,6 @@ using Xamarin.Forms.Xaml;
 using System.Reflection;
 using System.Resources;
 using System.Globalization;
-using P42.Utils;
 
 namespace ZenneBex
 {

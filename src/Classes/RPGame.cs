@@ -286,7 +286,7 @@ namespace ZenneBex.Classes
         /// order is by minute, then sort, then date.
         /// </summary>
         [JsonIgnore]
-        public ObservableCollection<RPEvent> _cSectionEvents { get { return new ObservableCollection<RPEvent>(_events.Where(a => a.section_index == csection_index && ((csection_index < RPConst.GAME_SECTION.OVERTIME_1 && a.type_id != RPConst.TYPES.FIELD) || csection_index >= RPConst.GAME_SECTION.OVERTIME_1)).OrderBy(a => a.minute).ThenBy(a => a.sort).ThenBy(a => a.date)); } }
+        public ObservableCollection<RPEvent> _cSectionEvents { get { return new ObservableCollection<RPEvent>(_events.Where(a => a.section_index == csection_index && ((csection_index < RPConst.GAME_SECTION.OT1 && a.type_id != RPConst.TYPES.FIELD) || csection_index >= RPConst.GAME_SECTION.OT1)).OrderBy(a => a.minute).ThenBy(a => a.sort).ThenBy(a => a.date)); } }
         [JsonIgnore]
         public ObservableCollection<RPEvent> cSectionEvents { get { return _cSectionEvents; } }
 
@@ -303,7 +303,7 @@ namespace ZenneBex.Classes
         /// <summary>
         /// Turns the section index into a period number. Sections come in pairs (play, then break),
         /// and integer division by 2 gives the period. Everything up to GAME_START is treated as
-        /// GAME_START. The sections from FIRST_HALF to AFTER_SECOUND fold onto AFTER_SECOUND.
+        /// GAME_START. The sections from SECOUND to AFTER_SECOUND fold onto AFTER_SECOUND.
         /// Sections after AFTER_SECOUND are shifted back by 2 to skip the two half-time extra
         /// sections, so the later periods keep counting on from there.
         /// </summary>
@@ -323,7 +323,7 @@ namespace ZenneBex.Classes
                 {
                     s = csection_index;
                 }
-                else if (csection_index >= RPConst.GAME_SECTION.FIRST_HALF && csection_index <= RPConst.GAME_SECTION.AFTER_SECOUND)
+                else if (csection_index >= RPConst.GAME_SECTION.SECOUND && csection_index <= RPConst.GAME_SECTION.AFTER_SECOUND)
                 {
                     s = RPConst.GAME_SECTION.AFTER_SECOUND;
                 }
@@ -780,13 +780,13 @@ namespace ZenneBex.Classes
                     // from the first quarter through AFTER_SECOUND form the first half, and
                     // sections from the third quarter through AFTER_FOURTH form the second half.
                     // An overtime section counts only its own timeouts.
-                    if (csection_index >= RPConst.GAME_SECTION.FIRST_QUARTER_START && csection_index <= RPConst.GAME_SECTION.AFTER_SECOUND)
+                    if (csection_index >= RPConst.GAME_SECTION.FIRST && csection_index <= RPConst.GAME_SECTION.AFTER_SECOUND)
                     {
-                        return homeEvents.Where(a => a.type_id == RPConst.TYPES.TIMEOUT && (a.section_index >= RPConst.GAME_SECTION.FIRST_QUARTER_START && a.section_index <= RPConst.GAME_SECTION.AFTER_SECOUND)).Count();
+                        return homeEvents.Where(a => a.type_id == RPConst.TYPES.TIMEOUT && (a.section_index >= RPConst.GAME_SECTION.FIRST && a.section_index <= RPConst.GAME_SECTION.AFTER_SECOUND)).Count();
                     }
-                    else if (csection_index >= RPConst.GAME_SECTION.THIRD_QUARTER_START && csection_index <= RPConst.GAME_SECTION.AFTER_FOURTH)
+                    else if (csection_index >= RPConst.GAME_SECTION.THIRD && csection_index <= RPConst.GAME_SECTION.AFTER_FOURTH)
                     {
-                        return homeEvents.Where(a => a.type_id == RPConst.TYPES.TIMEOUT && (a.section_index >= RPConst.GAME_SECTION.THIRD_QUARTER_START && a.section_index <= RPConst.GAME_SECTION.AFTER_FOURTH)).Count();
+                        return homeEvents.Where(a => a.type_id == RPConst.TYPES.TIMEOUT && (a.section_index >= RPConst.GAME_SECTION.THIRD && a.section_index <= RPConst.GAME_SECTION.AFTER_FOURTH)).Count();
                     }
                     else
                     {
@@ -862,13 +862,13 @@ namespace ZenneBex.Classes
                 else
                 {
 
-                    if (csection_index >= RPConst.GAME_SECTION.FIRST_QUARTER_START && csection_index <= RPConst.GAME_SECTION.AFTER_SECOUND)
+                    if (csection_index >= RPConst.GAME_SECTION.FIRST && csection_index <= RPConst.GAME_SECTION.AFTER_SECOUND)
                     {
-                        return awayEvents.Where(a => a.type_id == RPConst.TYPES.TIMEOUT && (a.section_index >= RPConst.GAME_SECTION.FIRST_QUARTER_START && a.section_index <= RPConst.GAME_SECTION.AFTER_SECOUND)).Count();
+                        return awayEvents.Where(a => a.type_id == RPConst.TYPES.TIMEOUT && (a.section_index >= RPConst.GAME_SECTION.FIRST && a.section_index <= RPConst.GAME_SECTION.AFTER_SECOUND)).Count();
                     }
-                    else if (csection_index >= RPConst.GAME_SECTION.THIRD_QUARTER_START && csection_index <= RPConst.GAME_SECTION.AFTER_FOURTH)
+                    else if (csection_index >= RPConst.GAME_SECTION.THIRD && csection_index <= RPConst.GAME_SECTION.AFTER_FOURTH)
                     {
-                        return awayEvents.Where(a => a.type_id == RPConst.TYPES.TIMEOUT && (a.section_index >= RPConst.GAME_SECTION.THIRD_QUARTER_START && a.section_index <= RPConst.GAME_SECTION.AFTER_FOURTH)).Count();
+                        return awayEvents.Where(a => a.type_id == RPConst.TYPES.TIMEOUT && (a.section_index >= RPConst.GAME_SECTION.THIRD && a.section_index <= RPConst.GAME_SECTION.AFTER_FOURTH)).Count();
                     }
                     else
                     {
@@ -978,10 +978,10 @@ namespace ZenneBex.Classes
             get
             {
                 // For NORMAL, U20 and U14, the second column is just group 2. For other match
-                // types it shows group-2 points before and after BEFORE_OVERTIME_1 as "a + b".
+                // types it shows group-2 points before and after AFTER_FOURTH as "a + b".
                 if ((matchType == RPConst.MATCH_TYPE.NORMAL || matchType == RPConst.MATCH_TYPE.U20 || matchType == RPConst.MATCH_TYPE.U14))
                 {
-                    if (csection_index >= RPConst.GAME_SECTION.SECOND_QUARTER_START)
+                    if (csection_index >= RPConst.GAME_SECTION.SECOUND)
                     {
                         return homeEvents.Where(a => a.sectionIndex2 == 2 && a.type_id == RPConst.TYPES.SCORE).Sum(a => a.value).ToString();
                     }
@@ -989,11 +989,11 @@ namespace ZenneBex.Classes
                 }
                 else
                 {
-                    if (csection_index >= RPConst.GAME_SECTION.SECOND_QUARTER_START)
+                    if (csection_index >= RPConst.GAME_SECTION.SECOUND)
                     {
-                        return homeEvents.Where(a => a.sectionIndex2 == 2 && a.section_index <= RPConst.GAME_SECTION.BEFORE_OVERTIME_1 && a.type_id == RPConst.TYPES.SCORE).Sum(a => a.value).ToString()
+                        return homeEvents.Where(a => a.sectionIndex2 == 2 && a.section_index <= RPConst.GAME_SECTION.AFTER_FOURTH && a.type_id == RPConst.TYPES.SCORE).Sum(a => a.value).ToString()
                             + " + " +
-                            homeEvents.Where(a => a.sectionIndex2 == 2 && a.section_index > RPConst.GAME_SECTION.BEFORE_OVERTIME_1 && a.type_id == RPConst.TYPES.SCORE).Sum(a => a.value).ToString();
+                            homeEvents.Where(a => a.sectionIndex2 == 2 && a.section_index > RPConst.GAME_SECTION.AFTER_FOURTH && a.type_id == RPConst.TYPES.SCORE).Sum(a => a.value).ToString();
                     }
                     else { return "-"; }
                 }
@@ -1007,7 +1007,7 @@ namespace ZenneBex.Classes
             {
                 if ((matchType == RPConst.MATCH_TYPE.NORMAL || matchType == RPConst.MATCH_TYPE.U20 || matchType == RPConst.MATCH_TYPE.U14))
                 {
-                    if (csection_index >= RPConst.GAME_SECTION.SECOND_QUARTER_START)
+                    if (csection_index >= RPConst.GAME_SECTION.SECOUND)
                     {
                         return awayEvents.Where(a => a.sectionIndex2 == 2 && a.type_id == RPConst.TYPES.SCORE).Sum(a => a.value).ToString();
                     }
@@ -1015,11 +1015,11 @@ namespace ZenneBex.Classes
                 }
                 else
                 {
-                    if (csection_index >= RPConst.GAME_SECTION.SECOND_QUARTER_START)
+                    if (csection_index >= RPConst.GAME_SECTION.SECOUND)
                     {
-                        return awayEvents.Where(a => a.sectionIndex2 == 2 && a.section_index <= RPConst.GAME_SECTION.BEFORE_OVERTIME_1 && a.type_id == RPConst.TYPES.SCORE).Sum(a => a.value).ToString()
+                        return awayEvents.Where(a => a.sectionIndex2 == 2 && a.section_index <= RPConst.GAME_SECTION.AFTER_FOURTH && a.type_id == RPConst.TYPES.SCORE).Sum(a => a.value).ToString()
                             + " + " +
-                            awayEvents.Where(a => a.sectionIndex2 == 2 && a.section_index > RPConst.GAME_SECTION.BEFORE_OVERTIME_1 && a.type_id == RPConst.TYPES.SCORE).Sum(a => a.value).ToString();
+                            awayEvents.Where(a => a.sectionIndex2 == 2 && a.section_index > RPConst.GAME_SECTION.AFTER_FOURTH && a.type_id == RPConst.TYPES.SCORE).Sum(a => a.value).ToString();
                     }
                     else { return "-"; }
                 }
@@ -1032,7 +1032,7 @@ namespace ZenneBex.Classes
         {
             get
             {
-                if (csection_index >= RPConst.GAME_SECTION.THIRD_QUARTER_START)
+                if (csection_index >= RPConst.GAME_SECTION.THIRD)
                 {
                     return homeEvents.Where(a => a.sectionIndex2 == 3 && a.type_id == RPConst.TYPES.SCORE).Sum(a => a.value).ToString();
                 }
@@ -1045,7 +1045,7 @@ namespace ZenneBex.Classes
         {
             get
             {
-                if (csection_index >= RPConst.GAME_SECTION.THIRD_QUARTER_START)
+                if (csection_index >= RPConst.GAME_SECTION.THIRD)
                 {
                     return awayEvents.Where(a => a.sectionIndex2 == 3 && a.type_id == RPConst.TYPES.SCORE).Sum(a => a.value).ToString();
                 }
@@ -1059,7 +1059,7 @@ namespace ZenneBex.Classes
         {
             get
             {
-                if (csection_index >= RPConst.GAME_SECTION.FOURTH_QUARTER_START)
+                if (csection_index >= RPConst.GAME_SECTION.FOURTH)
                 {
                     return homeEvents.Where(a => a.sectionIndex2 == 4 && a.type_id == RPConst.TYPES.SCORE).Sum(a => a.value).ToString();
                 }
@@ -1072,7 +1072,7 @@ namespace ZenneBex.Classes
         {
             get
             {
-                if (csection_index >= RPConst.GAME_SECTION.FOURTH_QUARTER_START)
+                if (csection_index >= RPConst.GAME_SECTION.FOURTH)
                 {
                     return awayEvents.Where(a => a.sectionIndex2 == 4 && a.type_id == RPConst.TYPES.SCORE).Sum(a => a.value).ToString();
                 }
@@ -1229,7 +1229,7 @@ namespace ZenneBex.Classes
             get
             {
                 if (_csection_index == RPConst.GAME_SECTION.BEFORE_START) return "";
-                if (_csection_index >= RPConst.GAME_SECTION.GAME_FINISHED) return ((string)App.AppResources["GameFinished"]);
+                if (_csection_index >= RPConst.GAME_SECTION.GAME_END) return ((string)App.AppResources["GameFinished"]);
                 return ((string)App.AppResources["Started"]);
 
             }

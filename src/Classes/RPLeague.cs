@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using ZenneBex.Classes.Xml;
 using Newtonsoft.Json;
 using ZenneBex.Services;
 

@@ -35,7 +35,7 @@ namespace ZenneBex.Helpers
                     var mediaResult = await Xamarin.Essentials.MediaPicker.CapturePhotoAsync();
                     // "value" may still be null when the user backs out of the camera or gallery,
                     // so "mediaResult" alone does not guarantee a photo.
-                    return new Newtonsoft.Json.Linq.JObject { { "status", "mediaResult" }, { "value", mediaResult } };
+                    return new Newtonsoft.Json.Linq.JObject { { "status", "mediaResult" }, { "value", mediaResult == null ? null : Newtonsoft.Json.Linq.JToken.FromObject(mediaResult) } };
                 }
                 else
                 {
@@ -52,7 +52,7 @@ namespace ZenneBex.Helpers
                 if (status == PermissionStatus.Granted)
                 {
                     var mediaResult = await Xamarin.Essentials.MediaPicker.PickPhotoAsync();
-                    return new Newtonsoft.Json.Linq.JObject { { "status", "mediaResult" }, { "value", mediaResult } };
+                    return new Newtonsoft.Json.Linq.JObject { { "status", "mediaResult" }, { "value", mediaResult == null ? null : Newtonsoft.Json.Linq.JToken.FromObject(mediaResult) } };
                 }
                 else
                 {

@@ -6,7 +6,6 @@ using ZenneBex.Views;
 using Rg.Plugins.Popup.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static App;
 using static ZenneBex.Classes.RPConst;
 
 namespace ZenneBex.Modals

@@ -1,4 +1,3 @@
-using DynamicDataTable.Class;
 using Newtonsoft.Json;
 using System;
 using Xamarin.Essentials;

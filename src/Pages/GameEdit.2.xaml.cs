@@ -11,15 +11,17 @@ using System.Resources;
 using ZenneBex.Helpers;
 namespace ZenneBex.Pages
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class GameEdit : ContentPage
 	{
         private static readonly Color HeaderBackground = Color.FromRgb(238, 238, 238);
         private static readonly Color LinkColor = Color.FromRgb(0, 122, 255);
 
-        public GameEdit () {
-			InitializeComponent ();
-        }
+        private Checkbox liveCB;
+        private Label statusMsg, startFinish_label, currentQuarter_text, currentQuarter_short_text;
+        private Circles homeTimeouts, homeFouls, awayTimeouts, awayFouls;
+        private RowDefinition playersRow;
+        private EventController eventController;
+        private PlayerController homePlayerController, awayPlayerController;
 
         /// <summary>
         /// Builds the page by hand instead of from XAML and wires the appearing and disappearing

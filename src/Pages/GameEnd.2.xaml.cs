@@ -8,10 +8,9 @@ namespace ZenneBex.Pages
         private static readonly Color LightGray = new Color(0.9333333373069763, 0.9333333373069763, 0.9333333373069763, 1d);
         private static readonly Color LinkBlue = new Color(0d, 0.47843137383461, 1d, 1d);
 
-        public GameEnd()
-        {
-            InitializeComponent();
-        }
+        private Label wTeamName, exportButton;
+        private ActivityIndicator uploadIndicator;
+        private Image ref1Signature, ref2Signature, ref3Signature, protSignature, skeeperSignature, skeeperAssSignature, tkeeperSignature, tkeeperAssSignature;
 
         private void InitializeComponent()
         {

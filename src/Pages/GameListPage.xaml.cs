@@ -254,11 +254,11 @@ namespace ZenneBex.Pages
                 App.quarterMinute = App.cGame.matchType == RPConst.MATCH_TYPE.KANGO ? 8 : 10;
                 // csection_index picks the stage: below 1 opens GameStart, 1 to 23 opens GameEdit,
                 // 24 or more opens GameEnd.
-                if (App.cGame.csection_index < 1)
+                if ((int)App.cGame.csection_index < 1)
                 {
                     Navigation.PushAsync(new GameStart(App.cGame));
                 }
-                else if (App.cGame.csection_index < 24)
+                else if ((int)App.cGame.csection_index < 24)
                 {
                     Navigation.PushAsync(new GameEdit(App.cGame));
                 }

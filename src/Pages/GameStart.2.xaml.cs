@@ -2,8 +2,6 @@ using System;
 using ZenneBex.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using ZenneBex.Utils.Service;
-using ZenneBex.Utils.Controls;
 using Newtonsoft.Json;
 
 namespace ZenneBex.Pages

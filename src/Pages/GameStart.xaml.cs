@@ -433,7 +433,7 @@ namespace ZenneBex.Pages
 
             if (validation())
             {
-                Modals.Sheet content = new Modals.Sheet(game, true);
+                Modals.Sheet content = new Modals.Sheet(game, true, false);
                 cPopupPage = new PopupModal(content);
                 await Application.Current.MainPage.Navigation.PushPopupAsync(cPopupPage, true);
                 // The handler is attached after the push has been awaited, and a new one is added

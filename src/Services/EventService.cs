@@ -14,7 +14,7 @@ namespace ZenneBex.Services
     /// </summary>
     public class EventService
     {
-        public static void addEvent(RPPlayer player, RPConst.TYPES type, RPConst.SUBTYPES subType, int value, int subValue)
+        public static void addEvent(RPPlayer player, RPConst.TYPES type, RPConst.SUBTYPES subType, int value, int subValue = 0)
         {
             RPEvent cEvent = new RPEvent();
             cEvent.date = DateTime.Now;

@@ -858,10 +858,10 @@ namespace ZenneBex.Views
                         FaultSelector bp2 = new FaultSelector();
                         await bp.cpopup.PopAsync();
                         MessagingCenter.Send<object>(bp, "closeSelector");
-                        // Any other coach fault opens a second picker with subtype NONE and the
+                        // Any other coach fault opens a second picker with no subtype (0) and the
                         // extra argument 1. Only its subValue is copied onto a clone of the first
                         // pick.
-                        bp2.show(sender, player, RPConst.SUBTYPES.NONE, 1);
+                        bp2.show(sender, player, 0, 1);
 
                         bp2.resp += (s2, ez2) =>
                         {

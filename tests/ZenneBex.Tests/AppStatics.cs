@@ -1,0 +1,21 @@
+using System.Runtime.CompilerServices;
+using System.Threading;
+
+namespace ZenneBex.Tests
+{
+    internal static class AppStatics
+    {
+        /// <summary>
+        /// App's static DataSenderPool starts a BackgroundWorker that never completes; started
+        /// under xunit's per-test context, that test would wait for it forever.
+        /// </summary>
+        [ModuleInitializer]
+        internal static void Start()
+        {
+            var context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(null);
+            RuntimeHelpers.RunClassConstructor(typeof(App).TypeHandle);
+            SynchronizationContext.SetSynchronizationContext(context);
+        }
+    }
+}
