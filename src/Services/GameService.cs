@@ -42,8 +42,8 @@ struct UploadInfo<T, U, V, T2, U2>
 
     public static class GameService
     {
-        static string serviceUrl = "http://league-data.example/xml/digijkv/getgames.php?nat=";
-        static string uploadUrl = "http://league-data.example/xml/getdata.php";
+        public static string serviceUrl = "http://league-data.example/xml/digijkv/getgames.php?nat=";
+        public static string uploadUrl = "http://league-data.example/xml/getdata.php";
 
         public static async Task<bool> getGames(RPLeague league, bool forceInternet)
         {

@@ -15,7 +15,7 @@ namespace ZenneBex.Services
 {
     public class LoginService
     {
-        private string serviceUrl = "http://scoresheet-data.example/xml/digijkv/userlogin.php";
+        public static string serviceUrl = "http://scoresheet-data.example/xml/digijkv/userlogin.php";
          
         public async Task<bool> loginWithPassword(string username, string password, bool offline = false)
         {
