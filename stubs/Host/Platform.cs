@@ -102,6 +102,10 @@ namespace ZenneBex.Host
                     Run(action);
                 }
             }
+            if (!task.IsCompleted)
+            {
+                throw new TimeoutException("the app did not finish in " + limit + " ms");
+            }
             return task.GetAwaiter().GetResult();
         }
 

@@ -2,6 +2,7 @@
 // Disappearing as the platform does, and turns typed commands into the touches a person makes.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using dotMorten.Xamarin.Forms;
@@ -49,6 +50,8 @@ namespace ZenneBex.Host
         public static Tablet Start(string server = DefaultServer)
         {
             var tablet = new Tablet();
+            // The phone's documents folder; off a phone .NET names it only when it exists.
+            Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Documents"));
             tablet.Main.Enter();
             Device.PlatformServices = new HostPlatformServices(tablet.Main);
             Device.Info = new HostDeviceInfo();
@@ -326,11 +329,25 @@ namespace ZenneBex.Host
         }
 
         /// <summary>
-        /// The hardware back button: a popup closes unless it handles it, then the modal and
-        /// navigation pages are asked; at the root the app would go to the background.
+        /// The hardware back button: an open dialog is dismissed, a popup closes unless it
+        /// handles it, then the modal and navigation pages are asked; at the root the app would
+        /// go to the background.
         /// </summary>
         private string Back()
         {
+            // An open dialog is dismissed as if cancelled: an alert answers false, an action
+            // sheet null.
+            switch (dialogs.FirstOrDefault())
+            {
+                case AlertArguments alert:
+                    dialogs.Remove(alert);
+                    alert.SetResult(false);
+                    return null;
+                case ActionSheetArguments sheet:
+                    dialogs.Remove(sheet);
+                    sheet.SetResult(null);
+                    return null;
+            }
             var popups = PopupNavigation.Instance.PopupStack;
             if (popups.Count > 0)
             {

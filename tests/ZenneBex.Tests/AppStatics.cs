@@ -1,5 +1,10 @@
 using System.Runtime.CompilerServices;
 using System.Threading;
+using Xunit;
+
+// The app keeps its state in statics (Application.Current, App.cGame, the popup stack): one test
+// at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace ZenneBex.Tests
 {
