@@ -75,6 +75,9 @@ namespace ZenneBex
             // Clearing first keeps exactly one language dictionary merged.
             ThemeDictionary.MergedDictionaries.Clear();
             ThemeDictionary.MergedDictionaries.Add(dict);
+            // The indexer of a dictionary finds the keys of a loaded Source only on that
+            // dictionary itself, not through the one it is merged into.
+            AppResources = dict;
         }
 
         public App()

@@ -355,7 +355,7 @@ namespace ZenneBex.Classes
         /// </summary>
         public int quarterMinute { get => _quarterMinute; set { _quarterMinute = value; OnPropertyChanged("quarterMinute"); OnPropertyChanged("minuteString"); OnPropertyChanged("currentMinute"); OnPropertyChanged("homeTimeouts"); OnPropertyChanged("awayTimeouts"); } }
 
-        public RPConst.GAME_SECTION _csection_index = RPConst.GAME_SECTION.BEFORE_START;
+        public RPConst.GAME_SECTION _csection_index = RPConst.GAME_SECTION.GAME_START;
         /// <summary>
         /// Every value derived from the section is notified here. A new property that depends on
         /// csection_index must be added to this list, or bound views will not update.
@@ -1228,7 +1228,7 @@ namespace ZenneBex.Classes
         {
             get
             {
-                if (_csection_index == RPConst.GAME_SECTION.BEFORE_START) return "";
+                if (_csection_index <= RPConst.GAME_SECTION.BEFORE_START) return "";
                 if (_csection_index >= RPConst.GAME_SECTION.GAME_END) return ((string)App.AppResources["GameFinished"]);
                 return ((string)App.AppResources["Started"]);
 

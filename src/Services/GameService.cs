@@ -48,6 +48,8 @@ struct UploadInfo<T, U, V, T2, U2>
         public static async Task<bool> getGames(RPLeague league, bool forceInternet)
         {
             JObject j = await Task.Run(async () => load(league.identifier, forceInternet)).Result;
+            // Offline with no stored file there is nothing to read.
+            if (j == null) return false;
 
             try
             {

@@ -261,7 +261,7 @@ namespace ZenneBex.Host
                 switch (dialog)
                 {
                     case AlertArguments alert:
-                        text.AppendLine("!! alert: " + alert.Title + " / " + alert.Message + "  buttons: " + string.Join(", ", new[] { alert.Accept, alert.Cancel }.Where(b => b != null)));
+                        text.AppendLine("!! alert: " + alert.Title + " / " + alert.Message?.Replace("\n", " ") + "  buttons: " + string.Join(", ", new[] { alert.Accept, alert.Cancel }.Where(b => b != null)));
                         break;
                     case ActionSheetArguments sheet:
                         text.AppendLine("!! action sheet: " + sheet.Title + "  buttons: " + string.Join(", ", (sheet.Buttons ?? new string[0]).Concat(new[] { sheet.Destruction, sheet.Cancel }).Where(b => b != null)));

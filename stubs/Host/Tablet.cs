@@ -60,7 +60,6 @@ namespace ZenneBex.Host
             System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(Xamarin.Forms.Xaml.Extensions).TypeHandle);
             DependencyService.Register<ISystemResourcesProvider, SystemResources>();
             SetServer(server);
-            Xamarin.Essentials.Connectivity.NetworkAccess = Xamarin.Essentials.NetworkAccess.Internet;
             foreach (var popup in PopupNavigation.Instance.PopupStack.ToList())
             {
                 PopupNavigation.Instance.RemovePageAsync(popup, false);
@@ -221,10 +220,9 @@ namespace ZenneBex.Host
             {
                 throw new InvalidOperationException("an alert is open: answer it first");
             }
-            var rows = Screen.Elements(Screen.Visible()).Where(s => s.Element is Cell).ToList();
-            Shown target = int.TryParse(row, out int index)
-                ? rows.FirstOrDefault(s => s.Row == index)
-                : Screen.Elements(Screen.Visible()).FirstOrDefault(s => s.Cell != null && s.Text != null && s.Text.Contains(row));
+            var shown = Screen.Elements(Screen.Visible());
+            Shown target = shown.FirstOrDefault(s => s.Cell != null && !(s.Element is Cell) && s.Text != null && s.Text.Contains(row))
+                ?? shown.FirstOrDefault(s => s.Element is Cell && s.Row.ToString() == row);
             var item = target?.Cell.ContextActions.FirstOrDefault(a => a.Text == action);
             if (item == null)
             {

@@ -63,6 +63,7 @@ namespace ZenneBex.Tests
             App.AppResources = new ResourceDictionary { { "Started", "Elkezdve" }, { "GameFinished", "Befejezve" } };
             var game = NewGame(MATCH_TYPE.NORMAL);
 
+            Assert.Equal("", game.getGameState);
             game.csection_index = GAME_SECTION.BEFORE_START;
             Assert.Equal("", game.getGameState);
             game.csection_index = GAME_SECTION.AFTER_OT6;

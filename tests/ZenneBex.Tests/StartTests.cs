@@ -19,6 +19,9 @@ namespace ZenneBex.Tests
             string home = Path.Combine(Path.GetTempPath(), "zennebex-test-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(home);
             Environment.SetEnvironmentVariable("HOME", home);
+            // A new process starts with no signed-in user, on a connected tablet.
+            App.cUser = null;
+            Xamarin.Essentials.Connectivity.NetworkAccess = Xamarin.Essentials.NetworkAccess.Internet;
             return home;
         }
 

@@ -1,0 +1,190 @@
+extern alias LeagueServerStub;
+using System;
+using System.IO;
+using System.Linq;
+using Xunit;
+using ZenneBex.Classes;
+using ZenneBex.Host;
+using ZenneBex.Modals;
+using ZenneBex.Pages;
+using ZenneBex.Services;
+using LeagueServer = LeagueServerStub::ZenneBex.Server.LeagueServer;
+
+namespace ZenneBex.Tests
+{
+    /// <summary>
+    /// Sign-in, the game list and its actions, through the app's pages against the league server
+    /// stand-in started in this process.
+    /// </summary>
+    public class LeagueJobsTests
+    {
+        private static readonly Lazy<string> server = new Lazy<string>(() =>
+        {
+            var app = LeagueServer.StartAsync("http://127.0.0.1:0", null, Path.Combine(Path.GetTempPath(), "zennebex-server-" + Guid.NewGuid().ToString("N"))).Result;
+            return app.Urls.First();
+        });
+
+        public static Tablet SignedIn()
+        {
+            StartTests.NewHome();
+            var tablet = Tablet.Start(server.Value);
+            tablet.Do("type usernameEntry jegyzo");
+            tablet.Do("type passwordEntry titok123");
+            tablet.Do("tap Bejelentkezés");
+            return tablet;
+        }
+
+        private static string SignIn(string user, string password)
+        {
+            StartTests.NewHome();
+            var tablet = Tablet.Start(server.Value);
+            tablet.Do("type usernameEntry " + user);
+            tablet.Do("type passwordEntry " + password);
+            return tablet.Do("tap Bejelentkezés");
+        }
+
+        [Fact]
+        public void SignInOpensTheGameListAndRemembersTheUser()
+        {
+            string screen = SignIn("jegyzo", "titok123");
+
+            Assert.Contains("== GameListPage", screen);
+            Assert.Equal("YOUR_API_TOKEN", App.cUser.token);
+            Assert.True(Misc.FileManager.FileExist("cuser.json", "user", ""));
+        }
+
+        [Theory]
+        [InlineData("jegyzo", "rossz")]
+        [InlineData("senki", "titok123")]
+        [InlineData("jegyzo", "\"\"")]
+        public void FailedSignInShowsTheErrorAndClearsThePassword(string user, string password)
+        {
+            string screen = SignIn(user, password);
+
+            Assert.Contains("== Login", screen);
+            Assert.Contains("messageLabel: \"Belépési hiba\"", screen);
+            Assert.Contains("passwordEntry: entry (Jelszó)", screen);
+        }
+
+        [Fact]
+        public void GameListShowsTheLeaguesGamesAndFiltersThem()
+        {
+            var tablet = SignedIn();
+            Assert.Contains("league_cb: picker {Férfi NB II Kelet | Pest megyei U20 bajnokság} selected: Férfi NB II Kelet", tablet.Show());
+            Assert.Contains("\"Debreceni Medvék - Nyíregyházi Sasok\"", tablet.Show());
+
+            string filtered = tablet.Do("type filter_entry Egri");
+            Assert.Contains("\"Miskolci Vasasok - Egri Bikák\"", filtered);
+            Assert.DoesNotContain("Debreceni Medvék - Nyíregyházi Sasok", filtered);
+            Assert.Contains("Debreceni Medvék - Nyíregyházi Sasok", tablet.Do("tap X"));
+
+            string other = tablet.Do("pick league_cb \"Pest megyei U20 bajnokság\"");
+            Assert.Contains("\"Gödöllői Szarvasok - Váci Révészek\"", other);
+            Assert.Contains("!! alert: Information / Finished.", tablet.Do("tap \"Adatbázis frissítése\""));
+        }
+
+        [Fact]
+        public void GameListWorksOfflineFromTheStoredFilesOnly()
+        {
+            SignedIn().Do("network off");
+            App.cUser = null;
+            var tablet = Tablet.Start(server.Value);
+            Assert.Contains("\"Debreceni Medvék - Nyíregyházi Sasok\"", tablet.Show());
+
+            tablet.Do("tap \"Adatbázis törlése\"");
+            tablet.Do("answer Igen");
+            string screen = tablet.Do("tap \"Adatbázis frissítése\"");
+            Assert.DoesNotContain("Debreceni Medvék - Nyíregyházi Sasok", screen);
+            Assert.Contains("/ Failed.", screen);
+        }
+
+        [Fact]
+        public void EraseDeletesTheStoredGamesOnlyOnYes()
+        {
+            var tablet = SignedIn();
+            tablet.Do("tap \"Adatbázis törlése\"");
+            Assert.Contains("Debreceni Medvék - Nyíregyházi Sasok", tablet.Do("answer Nem"));
+
+            tablet.Do("tap \"Adatbázis törlése\"");
+            string screen = tablet.Do("answer Igen");
+            Assert.DoesNotContain("row 0", screen);
+            Assert.False(Misc.FileManager.FileExist("jegyzo.json", "", ""));
+            Assert.False(Misc.FileManager.FileExist("1001.json", "2401", "1001"));
+        }
+
+        [Fact]
+        public void AddedGameJoinsTheListAndAMissingTeamIsRefused()
+        {
+            var tablet = SignedIn();
+            tablet.Do("tap \"Mérkőzés hozzáadása\"");
+            tablet.Do("type id_text 9001");
+            tablet.Do("pick homeTeam Egri");
+            Assert.Contains("!! alert:", tablet.Do("tap \"Mérkőzés hozzáadása\""));
+
+            tablet.Do("answer OK");
+            tablet.Do("tap \"Mérkőzés hozzáadása\"");
+            tablet.Do("type id_text 9001");
+            tablet.Do("pick homeTeam Egri");
+            tablet.Do("pick awayTeam Debreceni");
+            string screen = tablet.Do("tap \"Mérkőzés hozzáadása\"");
+            Assert.Contains("\"9001\"", screen);
+            Assert.Contains("\"Egri Bikák - Debreceni Medvék\"", screen);
+        }
+
+        [Fact]
+        public void ResetReloadsTheGameFromTheLeagueData()
+        {
+            var tablet = SignedIn();
+            tablet.Do("tap 1001");
+            App.cGame.csection_index = RPConst.GAME_SECTION.THIRD;
+            GameService.saveGame("1001").Wait();
+            tablet.Do("back");
+
+            tablet.Do("menu 1001 Visszaállítás");
+            tablet.Do("tap 1001");
+            Assert.IsType<GameStart>(Screen.Underneath());
+            Assert.Equal(RPConst.GAME_SECTION.GAME_START, App.cGame.csection_index);
+        }
+
+        [Fact]
+        public void LogoutLeavesTheLoginScreenAloneAndForgetsTheUser()
+        {
+            var tablet = SignedIn();
+            string screen = tablet.Do("tap Kijelentkezés");
+
+            Assert.Contains("== Login", screen);
+            Assert.Single(App.Current.MainPage.Navigation.NavigationStack);
+            Assert.False(Misc.FileManager.FileExist("cuser.json", "user", ""));
+            Assert.IsType<Login>(Screen.Underneath());
+        }
+
+        [Theory]
+        [InlineData(RPConst.GAME_SECTION.GAME_START, typeof(GameStart))]
+        [InlineData(RPConst.GAME_SECTION.SECOUND, typeof(GameEdit))]
+        [InlineData(RPConst.GAME_SECTION.GAME_END, typeof(GameEnd))]
+        public void OpeningAGameShowsThePageOfItsStage(RPConst.GAME_SECTION section, Type page)
+        {
+            var tablet = SignedIn();
+            tablet.Do("tap 1001");
+            App.cGame.csection_index = section;
+            GameService.saveGame("1001").Wait();
+            tablet.Do("back");
+
+            tablet.Do("tap 1001");
+            Assert.IsType(page, Screen.Underneath());
+        }
+
+        [Fact]
+        public void DownloadLeagueSelectDownloadsThatLeaguesGames()
+        {
+            var tablet = SignedIn();
+            tablet.Do("tap \"Adatbázis törlése\"");
+            tablet.Do("answer Igen");
+            App.Current.MainPage.Navigation.PushAsync(new DownloadLeague());
+            tablet.Settle();
+
+            tablet.Do("menu \"Pest megyei\" Select");
+            Assert.True(Misc.FileManager.FileExist("2402.json", "2402", ""));
+        }
+    }
+}
