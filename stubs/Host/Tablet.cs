@@ -78,7 +78,8 @@ namespace ZenneBex.Host
         /// </summary>
         public void Settle(int quiet = 300)
         {
-            for (int i = 0; i < 20; i++)
+            var busyUntil = DateTime.UtcNow.AddSeconds(5);
+            for (int i = 0; i < 40; i++)
             {
                 Main.RunUntilQuiet(quiet, 20000);
                 foreach (var page in Screen.AllPages())
@@ -88,6 +89,11 @@ namespace ZenneBex.Host
                 Page now = Screen.Underneath();
                 if (now == shown)
                 {
+                    // A page marked busy is still waiting for the network; it is given a while.
+                    if (DateTime.UtcNow < busyUntil && Screen.AllPages().Any(p => p.IsBusy))
+                    {
+                        continue;
+                    }
                     return;
                 }
                 shown?.SendDisappearing();

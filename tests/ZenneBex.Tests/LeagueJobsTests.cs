@@ -34,6 +34,17 @@ namespace ZenneBex.Tests
             return tablet;
         }
 
+        /// <summary>
+        /// Opens game 1001, saves it at the given section, and goes back to the list.
+        /// </summary>
+        private static void SaveGame1001At(Tablet tablet, RPConst.GAME_SECTION section)
+        {
+            tablet.Do("tap 1001");
+            App.cGame.csection_index = section;
+            GameService.saveGame("1001").Wait();
+            tablet.Do("back");
+        }
+
         private static string SignIn(string user, string password)
         {
             StartTests.NewHome();
@@ -135,10 +146,7 @@ namespace ZenneBex.Tests
         public void ResetReloadsTheGameFromTheLeagueData()
         {
             var tablet = SignedIn();
-            tablet.Do("tap 1001");
-            App.cGame.csection_index = RPConst.GAME_SECTION.THIRD;
-            GameService.saveGame("1001").Wait();
-            tablet.Do("back");
+            SaveGame1001At(tablet, RPConst.GAME_SECTION.THIRD);
 
             tablet.Do("menu 1001 Visszaállítás");
             tablet.Do("tap 1001");
@@ -165,10 +173,7 @@ namespace ZenneBex.Tests
         public void OpeningAGameShowsThePageOfItsStage(RPConst.GAME_SECTION section, Type page)
         {
             var tablet = SignedIn();
-            tablet.Do("tap 1001");
-            App.cGame.csection_index = section;
-            GameService.saveGame("1001").Wait();
-            tablet.Do("back");
+            SaveGame1001At(tablet, section);
 
             tablet.Do("tap 1001");
             Assert.IsType(page, Screen.Underneath());
