@@ -59,6 +59,8 @@ namespace ZenneBex.Host
             // The XAML loader's dependency service is found only in assemblies already loaded.
             System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(Xamarin.Forms.Xaml.Extensions).TypeHandle);
             DependencyService.Register<ISystemResourcesProvider, SystemResources>();
+            DependencyService.Register<IPDF, HostPdf>();
+            DependencyService.Register<Pages.Signature.ISign, HostSign>();
             SetServer(server);
             foreach (var popup in PopupNavigation.Instance.PopupStack.ToList())
             {
