@@ -80,7 +80,7 @@ namespace ZenneBex.Host
         /// </summary>
         public void Settle(int quiet = 300)
         {
-            var busyUntil = DateTime.UtcNow.AddSeconds(5);
+            var busyUntil = DateTime.UtcNow.AddSeconds(20);
             for (int i = 0; i < 40; i++)
             {
                 Main.RunUntilQuiet(quiet, 20000);
@@ -91,8 +91,9 @@ namespace ZenneBex.Host
                 Page now = Screen.Underneath();
                 if (now == shown)
                 {
-                    // A page marked busy is still waiting for the network; it is given a while.
-                    if (DateTime.UtcNow < busyUntil && Screen.AllPages().Any(p => p.IsBusy))
+                    // A page marked busy, or a running activity indicator, is still waiting for
+                    // work off the main thread; it is given a while.
+                    if (DateTime.UtcNow < busyUntil && Busy())
                     {
                         continue;
                     }
@@ -102,6 +103,12 @@ namespace ZenneBex.Host
                 shown = now;
                 now?.SendAppearing();
             }
+        }
+
+        private static bool Busy()
+        {
+            return Screen.AllPages().Any(p => p.IsBusy)
+                || Screen.Elements(Screen.Visible()).Any(s => s.Element is ActivityIndicator indicator && indicator.IsRunning);
         }
 
         public string Show()
@@ -171,7 +178,8 @@ namespace ZenneBex.Host
         }
 
         /// <summary>
-        /// The visible element with this x:Name, else the one showing this text.
+        /// The visible element with this x:Name, else the one showing this text (a text row of a list
+        /// too); TARGET#N is the N-th of them.
         /// </summary>
         private Shown Find(string target)
         {
@@ -179,10 +187,13 @@ namespace ZenneBex.Host
             {
                 throw new InvalidOperationException("an alert is open: answer it first");
             }
-            var shown = Screen.Elements(Screen.Visible()).Where(s => !(s.Element is Cell)).ToList();
-            return shown.FirstOrDefault(s => s.Name == target)
-                ?? shown.FirstOrDefault(s => Plain(s.Text) == target)
-                ?? shown.FirstOrDefault(s => s.Text != null && s.Text.Contains(target))
+            var match = Regex.Match(target, "^(.+)#([0-9]+)$");
+            int skip = match.Success ? int.Parse(match.Groups[2].Value) - 1 : 0;
+            target = match.Success ? match.Groups[1].Value : target;
+            var shown = Screen.Elements(Screen.Visible()).Where(s => !(s.Element is Cell) || !s.Text.StartsWith("row ")).ToList();
+            return shown.Where(s => s.Name == target).Skip(skip).FirstOrDefault()
+                ?? shown.Where(s => Plain(s.Text) == target).Skip(skip).FirstOrDefault()
+                ?? shown.Where(s => s.Text != null && s.Text.Contains(target)).Skip(skip).FirstOrDefault()
                 ?? throw new InvalidOperationException("nothing on the screen is called " + target);
         }
 
