@@ -1,7 +1,10 @@
 using System.IO;
+using System.Linq;
+using AngleSharp.Html.Parser;
 using Xunit;
 using ZenneBex.Classes;
 using ZenneBex.Host;
+using ZenneBex.Modals;
 using ZenneBex.Services;
 
 namespace ZenneBex.Tests
@@ -20,6 +23,53 @@ namespace ZenneBex.Tests
             tablet.Do("back");
             tablet.Do("tap 1001");
             return tablet;
+        }
+
+        [Fact]
+        public void SheetPreviewShowsTheGameFilledIntoTheTemplate()
+        {
+            var tablet = LeagueJobsTests.SignedIn();
+            tablet.Do("tap 1001");
+            string screen = tablet.Do("tap Jegyzőkönyv");
+
+            string html = File.ReadAllText(screen.Split('\n').First(l => l.Contains("web ")).Split("web ")[1].Trim());
+            Assert.Contains("Debreceni Medvék", html);
+            Assert.DoesNotContain("#home_players#", html);
+        }
+
+        [Fact]
+        public void SheetMarksFoulsTimeoutsScoresAndPlayersWhoDidNotAppear()
+        {
+            var tablet = LeagueJobsTests.SignedIn();
+            tablet.Do("tap 1001");
+            var game = App.cGame;
+            var shooter = game.homePlayers[0];
+            var benched = game.homePlayers[1];
+            shooter.isInGame = true;
+            shooter.isAppear = true;
+            shooter._jersey = "7";
+            benched.isInGame = true;
+            benched.isAppear = false;
+            benched._jersey = "9";
+            game.csection_index = RPConst.GAME_SECTION.FIRST;
+            EventService.addEvent(shooter, RPConst.TYPES.FAULT, RPConst.SUBTYPES.PERSONAL_FAULT, 0);
+            EventService.addEvent(shooter, RPConst.TYPES.FAULT, RPConst.SUBTYPES.PERSONAL_FAULT, 0);
+            EventService.addEvent(shooter, RPConst.TYPES.TIMEOUT);
+            EventService.addEvent(shooter, RPConst.TYPES.SCORE, RPConst.SUBTYPES.TWO_SCORE, 2);
+            game.csection_index = RPConst.GAME_SECTION.THIRD;
+            EventService.addEvent(shooter, RPConst.TYPES.FAULT, RPConst.SUBTYPES.PERSONAL_FAULT, 0);
+
+            var sheet = new HtmlParser().ParseDocument(tablet.Main.RunUntil(Sheet.createPDF(game)));
+
+            var fouls = sheet.GetElementsByClassName("qfault").Select(c => c.TextContent.Trim()).ToList();
+            Assert.Equal(new[] { "X", "X", "3" }, fouls.Take(3));
+            Assert.Equal("X", fouls[8]);
+            Assert.NotEqual("", sheet.GetElementById("home-timeout-r1-c1").TextContent.Trim());
+            var firstScore = sheet.GetElementsByClassName("ev-1-1").Select(c => c.TextContent.Trim()).ToList();
+            Assert.Equal(new[] { "7", "2" }, firstScore.Take(2));
+            var benchedRow = sheet.QuerySelectorAll("td.blue").First(td => td.TextContent.Trim() == benched.playerName).ParentElement;
+            Assert.All(benchedRow.Children, td => Assert.Contains("strikeout", td.ClassName ?? ""));
+            Assert.True(File.Exists(game.pdfLocation));
         }
 
         [Fact]
