@@ -231,9 +231,9 @@ namespace ZenneBex.Classes
         {
             get
             {
-                // Reads the app-wide sender pool, not just this game, and shows "sent/unsent"
-                // counts. For example, 3 sent and 1 pending gives "3/1".
-                return (App.dataSenderPool.needToSends.Where(a => a.Value.sended).Count().ToString() + "/" + App.dataSenderPool.needToSends.Where(a => !a.Value.sended).Count().ToString());
+                // Reads the app-wide sender pool, not just this game, and shows "sent/total"
+                // counts. For example, 3 sent and 1 pending gives "3/4".
+                return (App.dataSenderPool.needToSends.Where(a => a.Value.sended).Count().ToString() + "/" + App.dataSenderPool.needToSends.Count.ToString());
 
             }
         }

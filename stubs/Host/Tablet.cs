@@ -179,7 +179,7 @@ namespace ZenneBex.Host
 
         /// <summary>
         /// The visible element with this x:Name, else the one showing this text (a text row of a list
-        /// too); TARGET#N is the N-th of them.
+        /// too); TARGET#N is the N-th of them, TARGET@TEXT one in the list row showing TEXT.
         /// </summary>
         private Shown Find(string target)
         {
@@ -191,6 +191,13 @@ namespace ZenneBex.Host
             int skip = match.Success ? int.Parse(match.Groups[2].Value) - 1 : 0;
             target = match.Success ? match.Groups[1].Value : target;
             var shown = Screen.Elements(Screen.Visible()).Where(s => !(s.Element is Cell) || !s.Text.StartsWith("row ")).ToList();
+            var row = Regex.Match(target, "^(.+)@(.+)$");
+            if (row.Success)
+            {
+                target = row.Groups[1].Value;
+                var cells = shown.Where(s => s.Cell != null && Plain(s.Text) == row.Groups[2].Value).Select(s => s.Cell).ToList();
+                shown = shown.Where(s => cells.Contains(s.Cell)).ToList();
+            }
             return shown.Where(s => s.Name == target).Skip(skip).FirstOrDefault()
                 ?? shown.Where(s => Plain(s.Text) == target).Skip(skip).FirstOrDefault()
                 ?? shown.Where(s => s.Text != null && s.Text.Contains(target)).Skip(skip).FirstOrDefault()

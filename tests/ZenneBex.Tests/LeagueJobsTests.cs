@@ -24,6 +24,8 @@ namespace ZenneBex.Tests
             return app.Urls.First();
         });
 
+        public static string Server => server.Value;
+
         public static Tablet SignedIn()
         {
             StartTests.NewHome();
