@@ -978,7 +978,8 @@ namespace ZenneBex.Classes
             get
             {
                 // For NORMAL, U20 and U14, the second column is just group 2. For other match
-                // types it shows group-2 points before and after AFTER_FOURTH as "a + b".
+                // types it shows group-2 points up to AFTER_SECOUND and in the half-time extra
+                // sections after it as "a + b".
                 if ((matchType == RPConst.MATCH_TYPE.NORMAL || matchType == RPConst.MATCH_TYPE.U20 || matchType == RPConst.MATCH_TYPE.U14))
                 {
                     if (csection_index >= RPConst.GAME_SECTION.SECOUND)
@@ -991,9 +992,9 @@ namespace ZenneBex.Classes
                 {
                     if (csection_index >= RPConst.GAME_SECTION.SECOUND)
                     {
-                        return homeEvents.Where(a => a.sectionIndex2 == 2 && a.section_index <= RPConst.GAME_SECTION.AFTER_FOURTH && a.type_id == RPConst.TYPES.SCORE).Sum(a => a.value).ToString()
+                        return homeEvents.Where(a => a.sectionIndex2 == 2 && a.section_index <= RPConst.GAME_SECTION.AFTER_SECOUND && a.type_id == RPConst.TYPES.SCORE).Sum(a => a.value).ToString()
                             + " + " +
-                            homeEvents.Where(a => a.sectionIndex2 == 2 && a.section_index > RPConst.GAME_SECTION.AFTER_FOURTH && a.type_id == RPConst.TYPES.SCORE).Sum(a => a.value).ToString();
+                            homeEvents.Where(a => a.sectionIndex2 == 2 && a.section_index > RPConst.GAME_SECTION.AFTER_SECOUND && a.type_id == RPConst.TYPES.SCORE).Sum(a => a.value).ToString();
                     }
                     else { return "-"; }
                 }
@@ -1017,9 +1018,9 @@ namespace ZenneBex.Classes
                 {
                     if (csection_index >= RPConst.GAME_SECTION.SECOUND)
                     {
-                        return awayEvents.Where(a => a.sectionIndex2 == 2 && a.section_index <= RPConst.GAME_SECTION.AFTER_FOURTH && a.type_id == RPConst.TYPES.SCORE).Sum(a => a.value).ToString()
+                        return awayEvents.Where(a => a.sectionIndex2 == 2 && a.section_index <= RPConst.GAME_SECTION.AFTER_SECOUND && a.type_id == RPConst.TYPES.SCORE).Sum(a => a.value).ToString()
                             + " + " +
-                            awayEvents.Where(a => a.sectionIndex2 == 2 && a.section_index > RPConst.GAME_SECTION.AFTER_FOURTH && a.type_id == RPConst.TYPES.SCORE).Sum(a => a.value).ToString();
+                            awayEvents.Where(a => a.sectionIndex2 == 2 && a.section_index > RPConst.GAME_SECTION.AFTER_SECOUND && a.type_id == RPConst.TYPES.SCORE).Sum(a => a.value).ToString();
                     }
                     else { return "-"; }
                 }

@@ -43,14 +43,15 @@ namespace ZenneBex.Tests
         }
 
         [Fact]
-        public void ScoreColumnsWaitForTheirPeriodAndSplitOvertimeForYouthGames()
+        public void ScoreColumnsWaitForTheirPeriodAndSplitHalfTimeExtrasForYouthGames()
         {
             var game = NewGame(MATCH_TYPE.U11);
             Add(game, GAME_SECTION.SECOUND, TYPES.SCORE, 2);
+            Add(game, GAME_SECTION.HALF_EXTRA, TYPES.SCORE, 1);
             Add(game, GAME_SECTION.THIRD, TYPES.SCORE, 3);
 
             game.csection_index = GAME_SECTION.SECOUND;
-            Assert.Equal("2 + 0", game.homeTeamPoints2);
+            Assert.Equal("2 + 1", game.homeTeamPoints2);
             Assert.Equal("-", game.homeTeamPoints3);
             game.csection_index = GAME_SECTION.FOURTH;
             Assert.Equal("3", game.homeTeamPoints3);
