@@ -123,7 +123,7 @@ namespace ZenneBex.Classes
         [JsonIgnore]
         private string _activeMatchTpye;
         [JsonIgnore]
-        public string activeMatchType { get { return _activeMatchTpye; } set { _activeMatchTpye = value; OnPropertyChanged("activeMatchType"); } }
+        public string activeMatchType { get { return _activeMatchTpye ?? (typeSelected ? Convert.ToString((RPConst.MATCH_TYPE_NAMES)matchType) : null); } set { _activeMatchTpye = value; OnPropertyChanged("activeMatchType"); } }
 
         public string pdfLocation { get; set; }
 

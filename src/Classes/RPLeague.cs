@@ -17,7 +17,7 @@ namespace ZenneBex.Classes
         public string headerPath = "";
         public string year = "";
         public string megyei = "";
-        public string leagueid = "";
+        public string leagueid { get; set; } = "";
         [JsonIgnore]
         public List<string> teamNames
         {

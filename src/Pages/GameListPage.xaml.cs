@@ -133,11 +133,11 @@ namespace ZenneBex.Pages
                     {
                         selectedLeague = App.leagues.Count > 0 ? App.leagues.FirstOrDefault().name : "";
                     }
-                    // A picker with no selected index is set to the first entry, which also raises
-                    // leagueCb_SelectedIndexChanged.
+                    // A picker with no selected index is set to the selected league's entry, or the
+                    // first one, which also raises leagueCb_SelectedIndexChanged.
                     if (league_cb.SelectedIndex < 0 && isSucceed)
                     {
-                        league_cb.SelectedIndex = 0;
+                        league_cb.SelectedIndex = Math.Max(0, league_names.IndexOf(selectedLeague));
                     }
                     if (forceInternet)
                     {
@@ -230,12 +230,6 @@ namespace ZenneBex.Pages
             var game = gameList.SelectedItem as RPGame;
             if (game != null)
             {
-                if (App.cleague.players != null)
-                {
-                    // Clears each player's per-game link so state from the previously opened game
-                    // does not carry over.
-                    App.cleague.players.ForEach(p => p._playerInGame = null);
-                }
                 App.cGame = game;
                 // Blocks the UI thread on .Result until the saved game has loaded, so the stage
                 // check below sees its csection_index.
@@ -248,6 +242,12 @@ namespace ZenneBex.Pages
                 } else
                 {
                     App.cGame = game;
+                }
+                if (App.cleague.players != null)
+                {
+                    // Clears each player's per-game link once App.cGame holds the loaded game, so
+                    // the links are made again to the rows that are saved.
+                    App.cleague.players.ForEach(p => p._playerInGame = null);
                 }
                 // KANGO matches use 8-minute quarters, all others 10; Handle_Appearing sets it
                 // back to 10 when this page shows again.
@@ -376,7 +376,7 @@ namespace ZenneBex.Pages
                         {
                             foreach (RPGame game in league.games)
                             {
-                                await GameService.deleteGame(game.id);
+                                await GameService.deleteGame(game.id, league.identifier);
                             }
                         }
                         var cls = new LeagueService();

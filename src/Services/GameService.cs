@@ -261,13 +261,13 @@ struct UploadInfo<T, U, V, T2, U2>
             }
         }
 
-		public static async Task<bool> deleteGame(string gameId)
+		public static async Task<bool> deleteGame(string gameId, string leagueId = null)
 		{
 			try
 			{
 				var text = JsonConvert.SerializeObject(App.cGame);
 
-				FileManager.DeleteFile(gameId + ".json", App.cleague.identifier, gameId);
+				FileManager.DeleteFile(gameId + ".json", leagueId ?? App.cleague.identifier, gameId);
 
 				return true;
 			}

@@ -15,6 +15,10 @@ namespace ZenneBex.Host
                 {
                     server = args[i + 1];
                 }
+                if (args[i] == "--network" && args[i + 1] == "off")
+                {
+                    Xamarin.Essentials.Connectivity.NetworkAccess = Xamarin.Essentials.NetworkAccess.None;
+                }
             }
             var tablet = Tablet.Start(server);
             Console.WriteLine(tablet.Show());

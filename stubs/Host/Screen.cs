@@ -192,7 +192,7 @@ namespace ZenneBex.Host
                 case AutoSuggestBox suggest:
                     return "suggest " + (string.IsNullOrEmpty(suggest.Text) ? "(" + suggest.PlaceholderText + ")" : Quote(suggest.Text)) + (suggest.ItemsSource != null && suggest.ItemsSource.Count > 0 ? " {" + string.Join(" | ", suggest.ItemsSource.Cast<object>()) + "}" : "");
                 case SignaturePadView pad:
-                    return "signature pad";
+                    return "signature pad" + (pad.IsBlank ? " (blank)" : " (signed)");
                 case ActivityIndicator busy:
                     return busy.IsRunning ? "(working...)" : null;
                 case Image image:

@@ -19,6 +19,11 @@ namespace ZenneBex.Host
     {
         public const string DefaultServer = "http://127.0.0.1:5080";
 
+        /// <summary>
+        /// When set, a command that cannot be carried out throws instead of being reported.
+        /// </summary>
+        public static bool Strict;
+
         public readonly UiThread Main = new UiThread();
         public App App;
         private readonly List<object> dialogs = new List<object>();
@@ -50,6 +55,9 @@ namespace ZenneBex.Host
         public static Tablet Start(string server = DefaultServer)
         {
             var tablet = new Tablet();
+            // The league's tablets run in Budapest time.
+            Environment.SetEnvironmentVariable("TZ", "Europe/Budapest");
+            TimeZoneInfo.ClearCachedData();
             // The phone's documents folder; off a phone .NET names it only when it exists.
             Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Documents"));
             tablet.Main.Enter();
@@ -126,7 +134,7 @@ namespace ZenneBex.Host
             {
                 said = Execute(Words(line));
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!Strict)
             {
                 said = "! " + ex.GetType().Name + ": " + ex.Message;
             }
@@ -173,7 +181,7 @@ namespace ZenneBex.Host
                 case "draw":
                     return Draw(Find(words[1]));
                 default:
-                    return "unknown command: " + words[0];
+                    throw new InvalidOperationException("unknown command: " + words[0]);
             }
         }
 
@@ -237,7 +245,7 @@ namespace ZenneBex.Host
                 shown.List.NotifyRowTapped(shown.Row, shown.Cell);
                 return null;
             }
-            return "nothing happens on a tap there";
+            throw new InvalidOperationException("nothing happens on a tap there");
         }
 
         private string Menu(string row, string action)
@@ -252,7 +260,7 @@ namespace ZenneBex.Host
             var item = target?.Cell.ContextActions.FirstOrDefault(a => a.Text == action);
             if (item == null)
             {
-                return "no row " + row + " with the action " + action;
+                throw new InvalidOperationException("no row " + row + " with the action " + action);
             }
             ((IMenuItemController)item).Activate();
             return null;
@@ -272,7 +280,7 @@ namespace ZenneBex.Host
                     suggest.TypeText(text);
                     return null;
             }
-            return "nothing to type into there";
+            throw new InvalidOperationException("nothing to type into there");
         }
 
         private string Pick(Shown shown, string item)
@@ -287,7 +295,7 @@ namespace ZenneBex.Host
                     }
                     if (index < 0)
                     {
-                        return "no item " + item;
+                        throw new InvalidOperationException("no item " + item);
                     }
                     picker.SelectedIndex = index;
                     return null;
@@ -301,12 +309,12 @@ namespace ZenneBex.Host
                     var chosen = suggest.ItemsSource?.Cast<object>().FirstOrDefault(i => i.ToString() == item);
                     if (chosen == null)
                     {
-                        return "no suggestion " + item;
+                        throw new InvalidOperationException("no suggestion " + item);
                     }
                     suggest.ChooseSuggestion(chosen);
                     return null;
             }
-            return "nothing to pick from there";
+            throw new InvalidOperationException("nothing to pick from there");
         }
 
         private string Check(Shown shown)
@@ -320,14 +328,14 @@ namespace ZenneBex.Host
                     toggle.IsToggled = !toggle.IsToggled;
                     return null;
             }
-            return "nothing to check there";
+            throw new InvalidOperationException("nothing to check there");
         }
 
         private string Draw(Shown shown)
         {
             if (!(shown.Element is SignaturePadView pad))
             {
-                return "nothing to draw on there";
+                throw new InvalidOperationException("nothing to draw on there");
             }
             pad.AddStroke(new[] { new Point(20, 60), new Point(60, 20), new Point(100, 70), new Point(140, 25), new Point(180, 60) });
             return null;
@@ -347,9 +355,9 @@ namespace ZenneBex.Host
                     sheet.SetResult(button);
                     return null;
                 case null:
-                    return "no alert is open";
+                    throw new InvalidOperationException("no alert is open");
             }
-            return "the alert has no button " + button;
+            throw new InvalidOperationException("the alert has no button " + button);
         }
 
         /// <summary>

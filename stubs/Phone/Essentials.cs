@@ -4,6 +4,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 
@@ -22,9 +24,24 @@ namespace Xamarin.Essentials
     {
         /// <summary>
         /// The phone's network state. The host switches it (Internet by default, None when the
-        /// network is off).
+        /// network is off). With no network every request the app makes fails to connect, as on
+        /// a phone with no network: it is sent through a proxy on a closed port of this machine.
         /// </summary>
-        public static NetworkAccess NetworkAccess { get; set; } = NetworkAccess.Internet;
+        public static NetworkAccess NetworkAccess
+        {
+            get { return access; }
+            set
+            {
+                access = value;
+                var nowhere = value == NetworkAccess.None ? new WebProxy("http://127.0.0.1:9") : null;
+                HttpClient.DefaultProxy = nowhere ?? systemProxy;
+                WebRequest.DefaultWebProxy = nowhere ?? systemWebProxy;
+            }
+        }
+
+        private static NetworkAccess access = NetworkAccess.Internet;
+        private static readonly IWebProxy systemProxy = HttpClient.DefaultProxy;
+        private static readonly IWebProxy systemWebProxy = WebRequest.DefaultWebProxy;
     }
 
     public static class MainThread

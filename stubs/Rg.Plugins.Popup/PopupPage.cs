@@ -14,5 +14,14 @@ namespace Rg.Plugins.Popup.Pages
         /// Whether a tap outside the popup closes it.
         /// </summary>
         public bool CloseWhenBackgroundIsClicked { get; set; } = true;
+
+        /// <summary>
+        /// The back button goes to the top popup, which the popup stack pops unless this returns
+        /// true; a popup's own page overrides it to keep itself open.
+        /// </summary>
+        protected override bool OnBackButtonPressed()
+        {
+            return false;
+        }
     }
 }

@@ -24,6 +24,11 @@ namespace ZenneBex.Server
 
         private const string LogKey = "league-server-log";
 
+        /// <summary>
+        /// How many requests have reached the server since it started.
+        /// </summary>
+        public static int Received;
+
         private static readonly JsonSerializerOptions AnswerOptions = new JsonSerializerOptions(LeagueData.JsonOptions)
         {
             Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping
@@ -70,6 +75,7 @@ namespace ZenneBex.Server
 
             app.Use(async (context, next) =>
             {
+                System.Threading.Interlocked.Increment(ref Received);
                 await next();
                 string detail = context.Items.TryGetValue(LogKey, out var text) ? ": " + text : "";
                 Console.WriteLine(context.Request.Method + " " + context.Request.Path + context.Request.QueryString

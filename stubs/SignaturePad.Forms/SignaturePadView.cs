@@ -16,7 +16,7 @@ namespace SignaturePad.Forms
         Jpeg
     }
 
-    public class SignaturePadView : View
+    public class SignaturePadView : ContentView
     {
         private const int DefaultWidth = 350;
         private const int DefaultHeight = 200;
@@ -33,6 +33,18 @@ namespace SignaturePad.Forms
         private readonly List<List<Point>> strokes = new List<List<Point>>();
 
         public event EventHandler Cleared;
+
+        /// <summary>
+        /// The pad carries its own clear label: a tap on it clears the strokes and raises Cleared.
+        /// </summary>
+        public SignaturePadView()
+        {
+            var clear = new Label { Text = "Clear", HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.End };
+            clear.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(Clear) });
+            Content = clear;
+        }
+
+        public bool IsBlank => strokes.Count == 0;
 
         public float StrokeWidth
         {

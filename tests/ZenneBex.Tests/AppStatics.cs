@@ -20,6 +20,8 @@ namespace ZenneBex.Tests
             var context = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(null);
             RuntimeHelpers.RunClassConstructor(typeof(App).TypeHandle);
+            // A test step the host cannot carry out fails its test.
+            Host.Tablet.Strict = true;
             SynchronizationContext.SetSynchronizationContext(context);
         }
     }

@@ -1,3 +1,4 @@
+extern alias LeagueServerStub;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -10,6 +11,7 @@ using ZenneBex.Host;
 using ZenneBex.Pages;
 using ZenneBex.Services;
 using static ZenneBex.Classes.RPConst;
+using LeagueServer = LeagueServerStub::ZenneBex.Server.LeagueServer;
 
 namespace ZenneBex.Tests
 {
@@ -229,10 +231,12 @@ namespace ZenneBex.Tests
             tablet.Do("tap \"Mérkőzés lezárása\"");
             tablet.Do("tap \"Végeredmény elfogadása\"");
             tablet.Do("tap OK");
+            tablet.Do("check \"[x]@Kardos Zsolt\"");
             string end = tablet.Do("tap Tovább");
             Assert.IsType<GameEnd>(Screen.Underneath());
             Assert.Contains("\"0 - 2\"", end);
             Assert.Equal(GAME_SECTION.GAME_END, (GAME_SECTION)(int)SavedGame()["csection_index"]);
+            Assert.Equal(0, (int)SavedGame()["gamePlayers"].First(p => (string)p["player_id"] == "2109")["appeared"]);
         }
 
         [Fact]
@@ -251,10 +255,12 @@ namespace ZenneBex.Tests
 
             tablet.Do("network off");
             tablet.Do("wait 3500");
+            int received = LeagueServer.Received;
             tablet.Do("tap \"2@Kiss Gergő\"");
             tablet.Do("tap OK");
             Assert.Contains("\"2/3\"", tablet.Do("wait 2000"));
             Assert.Equal(-1, App.cGame.events.Last().id);
+            Assert.Equal(received, LeagueServer.Received);
             tablet.Do("network on");
             Assert.Contains("\"3/3\"", tablet.Do("wait 5000"));
             Assert.True(App.cGame.events.Last().id > first.id);

@@ -93,7 +93,9 @@ namespace ZenneBex.Tests
 
             string other = tablet.Do("pick league_cb \"Pest megyei U20 bajnokság\"");
             Assert.Contains("\"Gödöllői Szarvasok - Váci Révészek\"", other);
-            Assert.Contains("!! alert: Information / Finished.", tablet.Do("tap \"Adatbázis frissítése\""));
+            string updated = tablet.Do("tap \"Adatbázis frissítése\"");
+            Assert.Contains("!! alert: Information / Finished.", updated);
+            Assert.Contains("selected: Pest megyei U20 bajnokság", updated);
         }
 
         [Fact]
@@ -101,6 +103,7 @@ namespace ZenneBex.Tests
         {
             SignedIn().Do("network off");
             App.cUser = null;
+            int received = LeagueServer.Received;
             var tablet = Tablet.Start(server.Value);
             Assert.Contains("\"Debreceni Medvék - Nyíregyházi Sasok\"", tablet.Show());
 
@@ -108,13 +111,19 @@ namespace ZenneBex.Tests
             tablet.Do("answer Igen");
             string screen = tablet.Do("tap \"Adatbázis frissítése\"");
             Assert.DoesNotContain("Debreceni Medvék - Nyíregyházi Sasok", screen);
-            Assert.Contains("/ Failed.", screen);
+            Assert.Contains("!! alert: Error / Az adatok letöltése nem sikerült.", screen);
+            Assert.Equal(received, LeagueServer.Received);
         }
 
         [Fact]
         public void EraseDeletesTheStoredGamesOnlyOnYes()
         {
             var tablet = SignedIn();
+            tablet.Do("pick league_cb \"Pest megyei U20 bajnokság\"");
+            tablet.Do("tap 2001");
+            GameService.saveGame("2001").Wait();
+            tablet.Do("back");
+            tablet.Do("pick league_cb \"Férfi NB II Kelet\"");
             tablet.Do("tap \"Adatbázis törlése\"");
             Assert.Contains("Debreceni Medvék - Nyíregyházi Sasok", tablet.Do("answer Nem"));
 
@@ -123,6 +132,7 @@ namespace ZenneBex.Tests
             Assert.DoesNotContain("row 0", screen);
             Assert.False(Misc.FileManager.FileExist("jegyzo.json", "", ""));
             Assert.False(Misc.FileManager.FileExist("1001.json", "2401", "1001"));
+            Assert.False(Misc.FileManager.FileExist("2001.json", "2402", "2001"));
         }
 
         [Fact]
@@ -139,7 +149,10 @@ namespace ZenneBex.Tests
             tablet.Do("type id_text 9001");
             tablet.Do("pick homeTeam Egri");
             tablet.Do("pick awayTeam Debreceni");
+            tablet.Do("pick date_text 2025-12-06");
+            tablet.Do("pick time_text 18:30");
             string screen = tablet.Do("tap \"Mérkőzés hozzáadása\"");
+            Assert.Contains("\"2025-12-06 18:30\"", screen);
             Assert.Contains("\"9001\"", screen);
             Assert.Contains("\"Egri Bikák - Debreceni Medvék\"", screen);
         }
@@ -185,12 +198,11 @@ namespace ZenneBex.Tests
         public void DownloadLeagueSelectDownloadsThatLeaguesGames()
         {
             var tablet = SignedIn();
-            tablet.Do("tap \"Adatbázis törlése\"");
-            tablet.Do("answer Igen");
+            Misc.FileManager.DeleteFile("2402.json", "2402", "");
             App.Current.MainPage.Navigation.PushAsync(new DownloadLeague());
             tablet.Settle();
 
-            tablet.Do("menu \"Pest megyei\" Select");
+            tablet.Do("menu 57 Select");
             Assert.True(Misc.FileManager.FileExist("2402.json", "2402", ""));
         }
     }

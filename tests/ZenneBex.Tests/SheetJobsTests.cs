@@ -1,3 +1,4 @@
+extern alias LeagueServerStub;
 using System.IO;
 using System.Linq;
 using AngleSharp.Html.Parser;
@@ -6,6 +7,7 @@ using ZenneBex.Classes;
 using ZenneBex.Host;
 using ZenneBex.Modals;
 using ZenneBex.Services;
+using LeagueServer = LeagueServerStub::ZenneBex.Server.LeagueServer;
 
 namespace ZenneBex.Tests
 {
@@ -99,8 +101,10 @@ namespace ZenneBex.Tests
         {
             var tablet = AtGameEnd();
             tablet.Do("network off");
+            int received = LeagueServer.Received;
 
             Assert.Contains("!! alert: Error / No internet connection", tablet.Do("tap \"Mérkőzés exportálása\""));
+            Assert.Equal(received, LeagueServer.Received);
         }
     }
 }

@@ -21,6 +21,7 @@ namespace ZenneBex.Tests
             Environment.SetEnvironmentVariable("HOME", home);
             // A new process starts with no signed-in user, on a connected tablet.
             App.cUser = null;
+            App.selectedLeague = "";
             App.knowedJersey = new System.Collections.Generic.Dictionary<string, string>();
             Xamarin.Essentials.Connectivity.NetworkAccess = Xamarin.Essentials.NetworkAccess.Internet;
             return home;
