@@ -470,9 +470,14 @@ namespace ZenneBex.Classes
         {
             get
             {
-                // This uses only the first system zone and never looks up Budapest, so near
-                // midnight it can show a different day from date_string and time_s.
                 var zone = TimeZoneInfo.GetSystemTimeZones().FirstOrDefault();
+                try
+                {
+                    zone = TimeZoneInfo.FindSystemTimeZoneById("Europe/Budapest");
+                }
+                catch
+                {
+                }
                 if (zone.IsInvalidTime(date)) return "";
                 return TimeZoneInfo.ConvertTimeFromUtc(date, zone).ToString("yyyy-MM-dd");
             }

@@ -30,7 +30,7 @@ namespace ZenneBex.Helpers
                 });
                 // Only Granted proceeds; Denied, Unknown or any other status sends the user to the
                 // app settings instead of requesting permission here.
-                if (status == PermissionStatus.Granted)
+                if (status == Plugin.Permissions.Abstractions.PermissionStatus.Granted)
                 {
                     var mediaResult = await Xamarin.Essentials.MediaPicker.CapturePhotoAsync();
                     // "value" may still be null when the user backs out of the camera or gallery,
@@ -49,7 +49,7 @@ namespace ZenneBex.Helpers
                 {
                     return await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Photos);
                 });
-                if (status == PermissionStatus.Granted)
+                if (status == Plugin.Permissions.Abstractions.PermissionStatus.Granted)
                 {
                     var mediaResult = await Xamarin.Essentials.MediaPicker.PickPhotoAsync();
                     return new Newtonsoft.Json.Linq.JObject { { "status", "mediaResult" }, { "value", mediaResult == null ? null : Newtonsoft.Json.Linq.JToken.FromObject(mediaResult) } };

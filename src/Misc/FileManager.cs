@@ -65,9 +65,8 @@ namespace ZenneBex.Misc
         {
             try
             {
-                // The data folder itself is never created here; with no league_name and no game_id
-                // the write fails unless data already exists.
                 string jsonDir = "data";
+                Directory.CreateDirectory(Path.Combine(getDocumentDir(), jsonDir));
                 if (!String.IsNullOrEmpty(league_name))
                 {
                     jsonDir = jsonDir + "/" + league_name;

@@ -76,12 +76,11 @@ namespace RNCryptor
         /// </summary>
         private byte[] encryptAesCbcPkcs7(byte[] plaintext, byte[] key, byte[] iv)
         {
-            Aes cipher = Aes.Create();
+            using Aes cipher = Aes.Create();
             cipher.Mode = CipherMode.CBC;
             cipher.Padding = PaddingMode.PKCS7;
 
-            ICryptoTransform encryptCBCfromCS;
-            encryptCBCfromCS = cipher.CreateEncryptor(key, iv);
+            using ICryptoTransform encryptCBCfromCS = cipher.CreateEncryptor(key, iv);
 
             using (var memStrmEncIn = new MemoryStream())
             {
@@ -98,7 +97,7 @@ namespace RNCryptor
         private byte[] generateRandomBytes(int length)
         {
             var randomBytes = new byte[length];
-            var csp = new RNGCryptoServiceProvider();
+            using var csp = new RNGCryptoServiceProvider();
             csp.GetBytes(randomBytes);
 
             return randomBytes;

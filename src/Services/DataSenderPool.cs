@@ -118,12 +118,14 @@ namespace ZenneBex.Services
                         Thread.Sleep(intervall);
                         Newtonsoft.Json.Linq.JObject jsonObj;
 
-                        // Keys are copied because other code adds entries while this loop runs.
-                        var keys = needToSends.Keys.ToList();
+                        // The entries are copied under the queue's lock, which every adder takes too,
+                        // because other code adds entries while this loop runs.
+                        List<KeyValuePair<int, NeedToSend>> keys;
+                        lock (needToSends) keys = needToSends.ToList();
 #pragma warning disable
                         foreach (var needToSend in keys)
                         {
-                            if (!needToSends[needToSend].sended)
+                            if (!needToSend.Value.sended)
                             {
                                 // Checked per entry so a pause takes effect between requests, not
                                 // only between passes.
@@ -134,9 +136,9 @@ namespace ZenneBex.Services
 
                                 try
                                 {
-                                    var json = needToSends[needToSend].json;
+                                    var json = needToSend.Value.json;
 
-                                    var httpReq = (HttpWebRequest)WebRequest.Create(url + needToSends[needToSend].endpoint);
+                                    var httpReq = (HttpWebRequest)WebRequest.Create(url + needToSend.Value.endpoint);
                                     httpReq.ContentType = "application/json; charset=UTF-8";
                                     httpReq.Accept = "application/json";
                                     httpReq.Method = "POST";
@@ -164,12 +166,12 @@ namespace ZenneBex.Services
                                         // retry; any other non-empty reply marks it sent.
                                         if (res2 != "no" && res2 != "-1" && res2 != "null" && res2 != null)
                                         {
-                                            needToSends[needToSend].sended = true;
+                                            needToSend.Value.sended = true;
 
-                                            if (needToSends[needToSend].data != null)
+                                            if (needToSend.Value.data != null)
                                             {
-                                                needToSends[needToSend].sended = true;
-                                                needToSends[needToSend].data.sent = 1;
+                                                needToSend.Value.sended = true;
+                                                needToSend.Value.data.sent = 1;
 
                                                 jsonObj = JsonConvert.DeserializeObject<JObject>(result);
 

@@ -143,6 +143,7 @@ namespace ZenneBex.Services
 
             App.cGame.events.Add(cEvent);
             recalcGameScore();
+            App.cGame.OnPropertyChanged("cSectionEvents");
 
             if (ev.type_id != RPConst.TYPES.FIELD)
             {
@@ -230,7 +231,7 @@ namespace ZenneBex.Services
             {
                 RPSend send = new RPSend(new List<RPEvent>() { ev }, ev.game);
                 // Key is Count + 1; this relies on the queue never shrinking.
-                App.dataSenderPool.needToSends.Add(App.dataSenderPool.needToSends.Count + 1, new NeedToSend(send, API_ENDRPINT.EVENT));
+                lock (App.dataSenderPool.needToSends) App.dataSenderPool.needToSends.Add(App.dataSenderPool.needToSends.Count + 1, new NeedToSend(send, API_ENDRPINT.EVENT));
             }
         }
 
@@ -253,7 +254,7 @@ namespace ZenneBex.Services
                     }
 
                     RPSend _send = new RPSend(new List<RPEvent>() { ev }, ev.game);
-                    App.dataSenderPool.needToSends.Add(App.dataSenderPool.needToSends.Count + 1, new NeedToSend(_send, API_ENDRPINT.EVENT));
+                    lock (App.dataSenderPool.needToSends) App.dataSenderPool.needToSends.Add(App.dataSenderPool.needToSends.Count + 1, new NeedToSend(_send, API_ENDRPINT.EVENT));
                 }
             }
         }

@@ -208,6 +208,7 @@ struct UploadInfo<T, U, V, T2, U2>
         public static async Task<bool> loadSpecificGame(RPLeague league, RPGame game)
         {
             JObject j = await Task.Run(async () => load(league.identifier, false)).Result;
+            if (j == null) return false;
 
             if (j.ContainsKey("games"))
             {
@@ -345,9 +346,9 @@ struct UploadInfo<T, U, V, T2, U2>
                 
                 var fileName = Path.GetFileNameWithoutExtension(gameZipFile) + ".zip";
 
-                var client = new HttpClient();
+                using var client = new HttpClient();
 
-                MultipartFormDataContent form = new MultipartFormDataContent();
+                using MultipartFormDataContent form = new MultipartFormDataContent();
 
 
                 ByteArrayContent fileContent = new ByteArrayContent(file);
@@ -357,9 +358,8 @@ struct UploadInfo<T, U, V, T2, U2>
 
                 form.Add(fileContent, "file", fileName);
 
-                HttpResponseMessage response = await client.PostAsync(uploadUrl, form);
-
-
+                using HttpResponseMessage response = await client.PostAsync(uploadUrl, form);
+                response.EnsureSuccessStatusCode();
 
                 string result = await response.Content.ReadAsStringAsync();
                 return result;
@@ -457,7 +457,7 @@ struct UploadInfo<T, U, V, T2, U2>
 
             if (string.IsNullOrEmpty(pdfzip))
             {
-                action = "Failed";
+                action = action == "" ? "Failed" : action;
             }
             else
             {
@@ -513,6 +513,7 @@ struct UploadInfo<T, U, V, T2, U2>
 
 
             var pdfzip = compressGame(game, new List<string>(), subdir);
+            if (string.IsNullOrEmpty(pdfzip)) return "Failed";
 
             var u = await uploadFile(pdfzip, game);
 
@@ -623,10 +624,9 @@ struct UploadInfo<T, U, V, T2, U2>
                     {
                         var result = sr.ReadToEnd();
 
-                        FileManager.SaveToFile(l_id + ".json", result, l_id, "");
-
-
                         JObject json = JsonConvert.DeserializeObject<JObject>(result);
+
+                        if (json != null) FileManager.SaveToFile(l_id + ".json", result, l_id, "");
 
 
                         return json;
@@ -681,9 +681,9 @@ struct UploadInfo<T, U, V, T2, U2>
                     {
                         var result = sr.ReadToEnd();
 
-                        FileManager.SaveToFile(l_id + ".json", result, l_id, "");
-
                         JObject json = JsonConvert.DeserializeObject<JObject>(result);
+
+                        if (json != null) FileManager.SaveToFile(l_id + ".json", result, l_id, "");
 
                         return json;
                     }

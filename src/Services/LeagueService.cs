@@ -36,7 +36,7 @@ namespace ZenneBex.Services
                     App.leagues.Add(nl);
                 }
             }
-            return true;
+            return leaguesData != null;
         }
 
         private async Task<JObject> load(string league_id, bool forceInternet)
@@ -125,8 +125,8 @@ namespace ZenneBex.Services
                 {
                     string mainText = reader.ReadToEnd();
 
-                    FileManager.SaveToFile(league_id + ".json", mainText);
                     JObject content = JsonConvert.DeserializeObject<JObject>(mainText);
+                    if (content != null) FileManager.SaveToFile(league_id + ".json", mainText);
                     return content;
                 }
             }

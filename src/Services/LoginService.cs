@@ -10,6 +10,7 @@ using ZenneBex.Misc;
 using System.Linq;
 using Xamarin.Forms;
 using Rollbar;
+using Xamarin.Essentials;
 
 namespace ZenneBex.Services
 {
@@ -30,7 +31,7 @@ namespace ZenneBex.Services
                 byte[] decodedUserData = Convert.FromBase64String(userData);
                 if (offline)
                 {
-                    password = resultData.ContainsKey("password") ? resultData["password"].ToString() : "";
+                    password = await SecureStorage.GetAsync("password") ?? "";
                 }
                 if (string.IsNullOrEmpty(password)) 
                     return false;
@@ -59,6 +60,7 @@ namespace ZenneBex.Services
         public async Task<bool> logout()
         {
             App.cUser = null;
+            SecureStorage.Remove("password");
             bool result = await removeFile();
             return result;
         }    
@@ -112,7 +114,7 @@ namespace ZenneBex.Services
         {
             try
             {
-                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(serviceUrl + "?user=" + username);
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(serviceUrl + "?user=" + Uri.EscapeDataString(username));
                 request.Timeout = 60000;
                 HttpWebResponse response = await request.GetResponseAsync() as HttpWebResponse;
 
@@ -120,7 +122,7 @@ namespace ZenneBex.Services
                 {
                     string mainText = reader.ReadToEnd();
                     JObject content = JsonConvert.DeserializeObject<JObject>(mainText);
-                    content["password"] = password;
+                    await SecureStorage.SetAsync("password", password);
                     content["username"] = username;
                     FileManager.SaveToFile("cuser.json", JsonConvert.SerializeObject(content), "user");
                     return content;

@@ -1,12 +1,15 @@
 // Stands in for the phone's part of Xamarin.Essentials (the package itself only throws off a
 // phone): the network state, running work on the main thread, the camera and the gallery,
-// the app's settings page and the share sheet.
+// the app's settings page, the share sheet and the secure storage (the phone's keystore: here a
+// file that only its owner may read).
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
+using System.Text.Json;
 using Xamarin.Forms;
 
 namespace Xamarin.Essentials
@@ -168,6 +171,52 @@ namespace Xamarin.Essentials
         {
             Console.WriteLine("Share: offering \"" + request.File.FullPath + "\" in the share sheet (title \"" + request.Title + "\").");
             return Task.CompletedTask;
+        }
+    }
+
+    public static class SecureStorage
+    {
+        /// <summary>
+        /// The app's private values, kept apart from its documents, in a file only the user may
+        /// read.
+        /// </summary>
+        private static string FilePath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify), "ZenneBex", "securestorage.json");
+
+        public static Task SetAsync(string key, string value)
+        {
+            var values = read();
+            values[key] = value;
+            write(values);
+            return Task.CompletedTask;
+        }
+
+        public static Task<string> GetAsync(string key)
+        {
+            return Task.FromResult(read().TryGetValue(key, out var value) ? value : null);
+        }
+
+        public static bool Remove(string key)
+        {
+            var values = read();
+            bool removed = values.Remove(key);
+            write(values);
+            return removed;
+        }
+
+        private static Dictionary<string, string> read()
+        {
+            return File.Exists(FilePath) ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(FilePath)) : new Dictionary<string, string>();
+        }
+
+        private static void write(Dictionary<string, string> values)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
+            File.WriteAllText(FilePath, "");
+            if (!OperatingSystem.IsWindows())
+            {
+                File.SetUnixFileMode(FilePath, UnixFileMode.UserRead | UnixFileMode.UserWrite);
+            }
+            File.WriteAllText(FilePath, JsonSerializer.Serialize(values));
         }
     }
 }

@@ -295,6 +295,16 @@ namespace ZenneBex.Tests
             Assert.Contains("\"23\"", tablet.Do("check NativeCheckbox#1"));
         }
 
+        [Fact]
+        public void KnownJerseysAreSavedOnAFreshInstall()
+        {
+            StartTests.NewHome();
+            App.knowedJersey["1105"] = "23";
+
+            Assert.True(JersayService.saveKnowedJersay().Result);
+            Assert.Contains("\"1105\":\"23\"", Misc.FileManager.ReadFile("knowedjersey.json", "", ""));
+        }
+
         [Theory]
         [InlineData(3, "2109", false)]
         [InlineData(4, "2109", true)]

@@ -72,5 +72,15 @@ namespace ZenneBex.Tests
             game.csection_index = GAME_SECTION.GAME_END;
             Assert.Equal("Befejezve", game.getGameState);
         }
+
+        [Fact]
+        public void DayAndTimeAreBudapestsNearMidnight()
+        {
+            var game = NewGame(MATCH_TYPE.NORMAL);
+            game.date = new System.DateTime(2026, 3, 10, 23, 30, 0, System.DateTimeKind.Utc);
+
+            Assert.Equal("2026-03-11", game.date_s);
+            Assert.Equal("00:30", game.time_s);
+        }
     }
 }

@@ -64,6 +64,7 @@ namespace ZenneBex.Tests
             Assert.Contains("== GameListPage", screen);
             Assert.Equal("YOUR_API_TOKEN", App.cUser.token);
             Assert.True(Misc.FileManager.FileExist("cuser.json", "user", ""));
+            Assert.DoesNotContain("titok123", Misc.FileManager.ReadFile("cuser.json", "user", ""));
         }
 
         [Theory]
@@ -113,6 +114,7 @@ namespace ZenneBex.Tests
             Assert.DoesNotContain("Debreceni Medvék - Nyíregyházi Sasok", screen);
             Assert.Contains("!! alert: Error / Az adatok letöltése nem sikerült.", screen);
             Assert.Equal(received, LeagueServer.Received);
+            Assert.Contains("!! alert: Alert / Failed.", tablet.Do("answer OK"));
         }
 
         [Fact]
@@ -170,6 +172,16 @@ namespace ZenneBex.Tests
         }
 
         [Fact]
+        public void ResetOfflineWithoutTheLeagueFileKeepsTheList()
+        {
+            var tablet = SignedIn();
+            tablet.Do("network off");
+            Misc.FileManager.DeleteFile("2401.json", "2401", "");
+
+            Assert.Contains("\"1001\"", tablet.Do("menu 1001 Visszaállítás"));
+        }
+
+        [Fact]
         public void LogoutLeavesTheLoginScreenAloneAndForgetsTheUser()
         {
             var tablet = SignedIn();
@@ -178,6 +190,7 @@ namespace ZenneBex.Tests
             Assert.Contains("== Login", screen);
             Assert.Single(App.Current.MainPage.Navigation.NavigationStack);
             Assert.False(Misc.FileManager.FileExist("cuser.json", "user", ""));
+            Assert.Null(Xamarin.Essentials.SecureStorage.GetAsync("password").Result);
             Assert.IsType<Login>(Screen.Underneath());
         }
 

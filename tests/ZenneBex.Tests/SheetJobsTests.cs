@@ -97,6 +97,33 @@ namespace ZenneBex.Tests
         }
 
         [Fact]
+        public void ExportRefusedByTheServerShowsAnError()
+        {
+            var tablet = AtGameEnd();
+            string uploadUrl = GameService.uploadUrl;
+            GameService.uploadUrl = LeagueJobsTests.Server + "/xml/nothing.php";
+            try
+            {
+                Assert.Contains("!! alert: Error / System.Net.Http.HttpRequestException", tablet.Do("tap \"Mérkőzés exportálása\""));
+            }
+            finally
+            {
+                GameService.uploadUrl = uploadUrl;
+            }
+        }
+
+        [Fact]
+        public void UploadWithoutAPdfFailsBeforeSending()
+        {
+            var tablet = AtGameEnd();
+            App.cGame.pdfLocation = "";
+            int received = LeagueServer.Received;
+
+            Assert.Equal("Failed", tablet.Main.RunUntil(GameService.uploadGame(App.cGame)));
+            Assert.Equal(received, LeagueServer.Received);
+        }
+
+        [Fact]
         public void ExportOfflineSaysThereIsNoConnection()
         {
             var tablet = AtGameEnd();

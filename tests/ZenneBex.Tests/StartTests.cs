@@ -45,7 +45,8 @@ namespace ZenneBex.Tests
             string home = NewHome();
             string data = Convert.ToBase64String(new RNCryptor.Encryptor().Encrypt(Encoding.ASCII.GetBytes("{\"token\":\"t1\",\"leagues\":\"1\"}"), "titok123"));
             Directory.CreateDirectory(Path.Combine(home, "Documents", "data", "user"));
-            File.WriteAllText(Path.Combine(home, "Documents", "data", "user", "cuser.json"), JsonConvert.SerializeObject(new { id = "jegyzo", data, password = "titok123", username = "jegyzo" }));
+            File.WriteAllText(Path.Combine(home, "Documents", "data", "user", "cuser.json"), JsonConvert.SerializeObject(new { id = "jegyzo", data, username = "jegyzo" }));
+            Xamarin.Essentials.SecureStorage.SetAsync("password", "titok123").Wait();
 
             Tablet.Start("http://127.0.0.1:9");
 
