@@ -1262,13 +1262,15 @@ namespace ZenneBex.Modals
 
                         //ext egyenlőség kiiratása
                         {
-                            // The row after the extra scores shows each team's extra-only total,
-                            // or "-" if it is zero. It is skipped when that row is missing.
-                            var _extra = document.GetElementsByClassName("ev-" + sect + "-" + extraSection).ToList();
+                            // The row after the extra scores, in the same block, shows each team's
+                            // extra-only total, or "-" if it is zero, and the half-time summary
+                            // follows it. It is skipped when that row is missing.
+                            var _extra = document.GetElementsByClassName("ev-" + (sect + extraSectionAdd) + "-" + extraSection).ToList();
                             if (_extra.Count > 0)
                             {
                                 _extra[1].InnerHtml = "<div class=\"circle-border period2\">" + (_home_value != 0 ? _home_value.ToString() : "-") + "</div>";
                                 _extra[4].InnerHtml = "<div class=\"circle-border period2\">" + (_away_value != 0 ? _away_value.ToString() : "-") + "</div>";
+                                extraSection++;
                             }
                         }
                     }

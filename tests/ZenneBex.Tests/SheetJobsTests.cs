@@ -75,6 +75,30 @@ namespace ZenneBex.Tests
         }
 
         [Fact]
+        public void HalfTimeExtrasTotalFollowsTheirRowsWhenTheFirstHalfFillsItsBlock()
+        {
+            var tablet = LeagueJobsTests.SignedIn();
+            tablet.Do("tap 1001");
+            var game = App.cGame;
+            game.matchType = RPConst.MATCH_TYPE.U11;
+            var shooter = game.homePlayers[0];
+            shooter.isInGame = true;
+            shooter._jersey = "7";
+            foreach (var (section, count) in new[] { (RPConst.GAME_SECTION.FIRST, 51), (RPConst.GAME_SECTION.HALF_EXTRA, 1), (RPConst.GAME_SECTION.THIRD, 1) })
+            {
+                game.csection_index = section;
+                for (int i = 0; i < count; i++)
+                {
+                    EventService.addEvent(shooter, RPConst.TYPES.SCORE, RPConst.SUBTYPES.ONE_SCORE, 1);
+                }
+            }
+
+            var sheet = new HtmlParser().ParseDocument(tablet.Main.RunUntil(Sheet.createPDF(game)));
+            string Total(string row) => sheet.GetElementsByClassName(row)[1].TextContent.Trim();
+            Assert.Equal(("3", "1", "52"), (Total("ev-1-3"), Total("ev-2-3"), Total("ev-2-4")));
+        }
+
+        [Fact]
         public void SignatureDrawnIsSavedOnTheGameAndShownInItsCell()
         {
             var tablet = AtGameEnd();
