@@ -102,11 +102,11 @@ namespace ZenneBex.Pages
             {
                 await showLoadingSpinner();
             });
-            // Without a stored username there is nothing to log in with, so the spinner is removed
-            // and no download starts.
+            // Without a stored username there is nothing to log in with, so the spinner is removed,
+            // after the queued show has put it up, and no download starts.
             if (string.IsNullOrEmpty(App.cUser.username))
             {
-                hideLoadingSpinner(forceInternet);
+                Device.BeginInvokeOnMainThread(() => hideLoadingSpinner(forceInternet));
                 return false;
             }
             // The download runs on a pool thread and this method returns true at once, so the
@@ -393,6 +393,7 @@ namespace ZenneBex.Pages
                 }
                 // The filter is cleared even when the user answers No.
                 filter = "";
+                OnPropertyChanged("filter");
                 OnPropertyChanged("filteredGames");
             }
             catch (Exception ex)

@@ -80,6 +80,16 @@ namespace ZenneBex.Tests
         }
 
         [Fact]
+        public void GameListWithoutAStoredUsernameTakesItsLoadingPopupDown()
+        {
+            var tablet = SignedIn();
+            App.cUser.username = "";
+            new GameListPage();
+            tablet.Main.RunFor(500);
+            Assert.Empty(Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack);
+        }
+
+        [Fact]
         public void GameListShowsTheLeaguesGamesAndFiltersThem()
         {
             var tablet = SignedIn();
