@@ -126,17 +126,21 @@ namespace ZenneBex.Elements
                 return;
             }
 
-            RPEvent eventCell = this.BindingContext as RPEvent;
+            // The edited event is the selector's own: a foul picked in the fault selector reloads
+            // the event list, and clears this cell's binding context, before the popup closes.
+            RPEvent eventCell = (cPopupPage.rFrame as EventSelector)?.inputEvent;
             if (eventCell == null)
             {
                 return;
             }
-            RPEvent ev = (RPEvent)eventCell.Clone();
+            RPEvent ev = eventCell;
 
             if (cPopupPage.rFrame is EventSelector)
             {
                 EventSelector eventSelector = cPopupPage.rFrame as EventSelector;
-                if (eventSelector.selectedEvent != null)
+                // A foul is picked in the fault selector, which writes it into the event itself
+                // and leaves selectedEvent null.
+                if (eventSelector.selectedEvent != null || eventSelector.eventSelected)
                 {
                     if (ev.player != null)
                     {
@@ -151,10 +155,11 @@ namespace ZenneBex.Elements
                             }
                         }
                     }
-                    ev.type_id = eventSelector.selectedEvent.type_id;
-                    ev.subType_id = eventSelector.selectedEvent.subType_id;
-                    ev.value = eventSelector.selectedEvent.value;
-                    ev.subValue = eventSelector.selectedEvent.subValue;
+                    RPEvent selected = eventSelector.selectedEvent ?? ev;
+                    ev.type_id = selected.type_id;
+                    ev.subType_id = selected.subType_id;
+                    ev.value = selected.value;
+                    ev.subValue = selected.subValue;
                     ev.OnPropertyChanged("type");
                     ev.OnPropertyChanged("subType");
                     ev.OnPropertyChanged("value");

@@ -26,6 +26,13 @@ namespace ZenneBex.Pages {
             InitializeComponent();
             NavigationPage.SetHasNavigationBar(this, false);
             init();
+
+            liveCB.OutlineColor = Color.Black;
+        }
+
+
+        async void ViewAppearing(object sender, EventArgs e) {
+            // Subscribed on each appearing, as ViewDisappear drops both subscriptions.
             MessagingCenter.Subscribe<object>(this, "updateEvents", (se) => {
                 Update();
             });
@@ -38,11 +45,6 @@ namespace ZenneBex.Pages {
 
             });
 
-            liveCB.OutlineColor = Color.Black;
-        }
-
-
-        async void ViewAppearing(object sender, EventArgs e) {
             this.BindingContext = game;
 
             // A game still at index 0 immediately shows the start question on appearing.
@@ -91,13 +93,14 @@ namespace ZenneBex.Pages {
             // a new add could reuse an existing key and throw.
             App.dataSenderPool.needToSends.Add(App.dataSenderPool.needToSends.Count + 1, new NeedToSend(game,  API_ENDRPINT.START));
           
-            // Returning true keeps the timer repeating every two seconds for the life of the app,
-            // copying the sender pool's last message into the status label on the main thread.
+            // The timer repeats every two seconds while the page is in the navigation stack,
+            // copying the sender pool's last message into the status label on the main thread;
+            // once the page has been removed it stops.
             Device.StartTimer(TimeSpan.FromSeconds(2), () => {
                 Device.BeginInvokeOnMainThread(() => {
                     statusMsg.Text = App.dataSenderPool.returnMessage;
                 });
-                return true;
+                return Parent != null;
             });
         }
 
@@ -174,9 +177,9 @@ namespace ZenneBex.Pages {
 
         //android vissza gomb
         protected override bool OnBackButtonPressed() {
-            // Popups opened elsewhere are not stored in cPopupPage, so the top of the popup stack
-            // is used instead.
-            if (cPopupPage == null) {
+            // Popups opened elsewhere are not stored in cPopupPage, and a stored one may have been
+            // closed by other means, so the top of the popup stack is used instead.
+            if (cPopupPage == null || !Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Contains(cPopupPage)) {
                 cPopupPage = Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.LastOrDefault();
             }
 
@@ -394,8 +397,8 @@ namespace ZenneBex.Pages {
 
         //unsubscribe
         private async void ViewDisappear(object sender, EventArgs e) {
-            // Both subscriptions made in the constructor are dropped here so a page that is gone
-            // no longer handles the messages.
+            // Both subscriptions made on appearing are dropped here so a hidden page no longer
+            // handles the messages; the next appearing makes them again.
             MessagingCenter.Unsubscribe<object>(this, "updateEvents");
             MessagingCenter.Unsubscribe<object>(this, "closeSelector");
 

@@ -78,7 +78,9 @@ namespace ZenneBex.Pages
             });
 
             // Player lists are created on appearing, not in the constructor; until then
-            // validation() and removePlayerModal work on null lists.
+            // validation() and removePlayerModal work on null lists. The lists of an earlier
+            // appearing are replaced.
+            playersStack.Children.Clear();
             homePlayersElement = new Players(game, true);
             Grid.SetColumn(homePlayersElement, 0);
 

@@ -44,8 +44,9 @@ namespace ZenneBex.Views
             };
 
             okLabel.GestureRecognizers.Add(tapGestureRecognizer);
-            // The handler is added on each show call and the recognizer is a field, so showing
-            // twice on one instance raises Tapped, and resp, more than once per tap.
+            // The recognizer is a field, so the handler is taken off before it is added; showing
+            // twice on one instance still raises resp once per tap.
+            tapGestureRecognizer.Tapped -= TapGestureRecognizer_Tapped;
             tapGestureRecognizer.Tapped += TapGestureRecognizer_Tapped;
 
             stack.Children.Add(okLabel);

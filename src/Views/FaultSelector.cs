@@ -14,8 +14,7 @@ namespace ZenneBex.Views
         public BubblePopup cpopup;
         public TapGestureRecognizer tapGestureRecognizer = new TapGestureRecognizer();
         /// <summary>
-        /// Once set, this stays true for the life of the instance, so any later show call also
-        /// closes the popup after a tap.
+        /// Set by each show call for the layout it shows: true closes the popup after a tap.
         /// </summary>
         bool secondPopup = false;
         public Label senderLabel;
@@ -45,13 +44,14 @@ namespace ZenneBex.Views
             {
                 if (stype == 0)
                 {
+                    secondPopup = false;
                     cpopup.Content = addNormalFaultLayout();
 
                 }
                 else if (stype == RPConst.SUBTYPES.DOUBLE_FAULT)
                 {
                     // These sub-choice layouts close the popup after the first tap. The normal
-                    // layout leaves secondPopup false, so the popup stays open after a choice.
+                    // layout sets secondPopup false, so the popup stays open after a choice.
                     secondPopup = true;
                     cpopup.Content = addDoubleFaultLayout();
 
@@ -124,8 +124,9 @@ namespace ZenneBex.Views
 
 
 
-            // The same recognizer is attached to every label, and each show call adds the handler
-            // again. After two calls on one instance, one tap raises resp twice.
+            // The same recognizer is attached to every label; the handler is taken off before it
+            // is added, so after two calls on one instance one tap still raises resp once.
+            tapGestureRecognizer.Tapped -= TapGestureRecognizer_Tapped;
             tapGestureRecognizer.Tapped += TapGestureRecognizer_Tapped;
             cpopup.IsVisible = true;
         }

@@ -10,6 +10,7 @@ using ZenneBex.Elements;
 using ZenneBex.Host;
 using ZenneBex.Pages;
 using ZenneBex.Services;
+using ZenneBex.Views;
 using static ZenneBex.Classes.RPConst;
 using LeagueServer = LeagueServerStub::ZenneBex.Server.LeagueServer;
 
@@ -184,6 +185,7 @@ namespace ZenneBex.Tests
             Assert.Contains($"\"{home} - {away}\"", screen);
             var saved = SavedGame();
             Assert.Equal((1, home, away, GAME_SECTION.GAME_END), ((int)saved["isForfeit"], (int)saved["forfeit_homeScore"], (int)saved["forfeit_awayScore"], (GAME_SECTION)(int)saved["csection_index"]));
+            Assert.Equal(2, tablet.Do("back").Split("playrList:").Length - 1);
         }
 
         [Fact]
@@ -237,6 +239,29 @@ namespace ZenneBex.Tests
             Assert.Contains("\"0 - 2\"", end);
             Assert.Equal(GAME_SECTION.GAME_END, (GAME_SECTION)(int)SavedGame()["csection_index"]);
             Assert.Equal(0, (int)SavedGame()["gamePlayers"].First(p => (string)p["player_id"] == "2109")["appeared"]);
+        }
+
+        [Fact]
+        public void AScoreChangedToAFoulInTheEventListTakesItsPointsOffTheScore()
+        {
+            var tablet = InGameEdit(GAME_SECTION.AFTER_FIRST);
+            tablet.Do("tap \"3@Kiss Gergő\"");
+            tablet.Do("tap OK");
+            tablet.Do("tap \"3 pont + 3\"");
+            tablet.Do("tap Hiba");
+            Assert.Contains("\"0 - 0\"", tablet.Do("tap P"));
+        }
+
+        [Fact]
+        public void FoulCirclesStillFollowAfterTheTabletComesBackFromTheBackground()
+        {
+            var tablet = InGameEdit(GAME_SECTION.AFTER_FIRST);
+            var page = Screen.Underneath();
+            page.SendDisappearing();
+            page.SendAppearing();
+            tablet.Do("tap \"F@Kiss Gergő\"");
+            tablet.Do("tap P");
+            Assert.Equal(1, Field<Circles>("homeFouls").filledBadges);
         }
 
         [Fact]
@@ -317,6 +342,19 @@ namespace ZenneBex.Tests
             var homeFouls = Field<Circles>("homeFouls");
             Assert.Equal((fouls + 1, fouls + 1 >= App.teamMAxFault), (homeFouls.filledBadges, homeFouls.isRed));
             Assert.Equal(fouls >= 5, tablet.Do("tap \"2@Kovács Bence\"").Contains("!! alert: Kérdés / " + App.AppResources["OutFaultQuestion"]));
+        }
+
+        [Fact]
+        public void FaultSelectorShownTwiceReportsATapOnce()
+        {
+            var tablet = InGameEdit(GAME_SECTION.AFTER_FIRST);
+            var selector = new FaultSelector();
+            int picks = 0;
+            selector.resp += (ev, e) => picks += ev == null ? 0 : 1;
+            selector.show(Screen.Underneath(), Player("1107"));
+            selector.show(Screen.Underneath(), Player("1107"));
+            tablet.Do("tap P");
+            Assert.Equal(1, picks);
         }
 
         [Theory]

@@ -91,9 +91,11 @@ namespace ZenneBex.Modals.Signature
                     // then Save writes the stream to that same path.
                     string _imgPath = await DependencyService.Get<ISign>().Sign();
                     bool res = await DependencyService.Get<ISign>().Save(bitmap, _imgPath);
-                    // Set whatever Save returned, so imagePath can name a file that was never
-                    // written.
-                    imagePath = _imgPath;
+                    // Only a written image replaces the path; a failed save keeps the earlier one.
+                    if (res)
+                    {
+                        imagePath = _imgPath;
+                    }
                 }
 
             }
