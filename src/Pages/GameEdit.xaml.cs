@@ -91,7 +91,7 @@ namespace ZenneBex.Pages {
             // Each upload request is keyed by the pool's current count plus one, so the key only
             // stays unique while entries are never removed from needToSends; a removal followed by
             // a new add could reuse an existing key and throw.
-            App.dataSenderPool.needToSends.Add(App.dataSenderPool.needToSends.Count + 1, new NeedToSend(game,  API_ENDRPINT.START));
+            lock (App.dataSenderPool.needToSends) App.dataSenderPool.needToSends.Add(App.dataSenderPool.needToSends.Count + 1, new NeedToSend(game,  API_ENDRPINT.START));
           
             // The timer repeats every two seconds while the page is in the navigation stack,
             // copying the sender pool's last message into the status label on the main thread;

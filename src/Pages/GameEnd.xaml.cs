@@ -191,7 +191,7 @@ namespace ZenneBex.Pages {
             exportButton.IsVisible = false;
             // The game is queued under the key Count + 1 before the upload is attempted, so it
             // stays queued whatever the upload result is.
-            App.dataSenderPool.needToSends.Add(App.dataSenderPool.needToSends.Count + 1, new NeedToSend(game, API_ENDRPINT.END));
+            lock (App.dataSenderPool.needToSends) App.dataSenderPool.needToSends.Add(App.dataSenderPool.needToSends.Count + 1, new NeedToSend(game, API_ENDRPINT.END));
 
             var result = await GameService.exportGame(game);
 

@@ -136,7 +136,7 @@ namespace ZenneBex.Views
                 await GameService.saveGame(game.id);
                 // The key is the current count plus one. For example, 3 pending entries give key
                 // 4, so keys stay unique only while entries are never removed from needToSends.
-                App.dataSenderPool.needToSends.Add(App.dataSenderPool.needToSends.Count + 1, new NeedToSend(game, API_ENDRPINT.START));
+                lock (App.dataSenderPool.needToSends) App.dataSenderPool.needToSends.Add(App.dataSenderPool.needToSends.Count + 1, new NeedToSend(game, API_ENDRPINT.START));
 
                 MessagingCenter.Send<object>(this, "updateEvents");
             }
